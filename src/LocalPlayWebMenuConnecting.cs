@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class LocalPlayWebMenuConnecting : MonoBehaviour
+{
+    private void Awake()
+    {
+        DontDestroyOnLoad(this);
+    }
+}

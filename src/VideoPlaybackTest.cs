@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
+
+public class VideoPlaybackTest : MonoBehaviour
+{
+    [SerializeField] private string _movieName;
+    [SerializeField] private RawImage _playbackTarget;
+    private IVideoPlayerWrapper _videoPlayer;
+
+    private void Start()
+    {
+        if (!_movieName.EndsWith(".mp4"))
+        {
+            _movieName += ".mp4";
+        }
+        
+        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, _movieName, "VideoClips", 1658, 892);
+        _videoPlayer.Prepare(PrepareComplete);
+    }
+
+    private void PrepareComplete(IVideoPlayerWrapper vp)
+    {
+        _videoPlayer.Play(_playbackTarget);
+    }
+}
