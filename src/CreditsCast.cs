@@ -32,6 +32,12 @@ public class CreditsCast : CreditsPage
         _graphics = new TMP_Text[] {_namesText, _rolesText};
     }
 
+    public void UpdateDisplay(List<LeaderboardEntry> entries, bool displayScores)
+    {
+        _rolesText.text = string.Join("\n", GenerateTitles(entries.Count, displayScores));
+        _namesText.text = string.Join("\n", entries.ConvertAll(x => displayScores ? x.player.name + " - " + x.totalScore : x.player.name));
+    }
+
     private List<string> GenerateTitles(int number, bool displayingScores)
     {
         List<string> titles = new List<string>();

@@ -25,6 +25,31 @@ public class OptionsMenuSelectClipPacks : OptionsSubMenu
         _noPacksHeader.color = c;
     }
 
+    public override void PrepareForOpening(int selected = 0)
+    {
+        base.PrepareForOpening(selected);
+        _page = 1;
+        _packToggles = GetComponentsInChildren<MenuButtonToggle>(true).ToList();
+        _options = SteamWorkshopManager.Instance.GetInstalledWorkshipItems().OrderBy(x => x.m_rgchTitle)
+            .Select(x => new ClipPackOption { id = x.m_nPublishedFileId.ToString(), display = x.m_rgchTitle }).ToList();
+        _options.Insert(0, new ClipPackOption { id = "default", display = "Clips del juego" });
+        var noPacks = _options.Count == 1;
+        _noPacksHeader.gameObject.SetActive(noPacks);
+        _noClipsBackButton.SetActive(noPacks);
+        _viewSteamWorkshopButton.SetActive(noPacks);
+        _backButton.gameObject.SetActive(!noPacks);
+        _singlePage = _options.Count <= 9;
+        _nextButton.SetActive(!_singlePage);
+        if (!_singlePage)
+        {
+            _packToggles.Remove(_lastToggle);
+            _lastToggle.gameObject.SetActive(false);
+            _backButton.anchoredPosition = new Vector2(_backButton.anchoredPosition.x, -520);
+        }
+
+        SetupCurrentPage();
+    }
+
     private void CheckAllDisabled()
     {
         var installedItems = SteamWorkshopManager.Instance.GetInstalledWorkshipItems();

@@ -72,7 +72,7 @@ public class TwitchVoteCard : MonoBehaviour
         _videoAudioSource = VideoPlayerHolder.Instance.GetNewChildHolder();
         _videoAudioSource.volume = 0.0f;
         _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(_videoAudioSource.gameObject, clip, "VideoClips", 450, 197,
-            isUrl: false, VideoAspectRatio.FitOutside);
+            loops: false, VideoAspectRatio.FitOutside);
         LocalPlayWebPauseGame.Instance.RemoveVideoPlayer(_videoPlayer);
         _videoPlayer.Prepare(VideoPrepareComplete);
     }

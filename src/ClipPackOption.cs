@@ -1,0 +1,5 @@
+public class ClipPackOption
+{
+    public string id;
+    public string display;
+}

@@ -1,0 +1,7 @@
+public class CreditsMusic : MusicPlayer<CreditsMusic>
+{
+    public void FadeOut(float time)
+    {
+        Stop(time);
+    }
+}

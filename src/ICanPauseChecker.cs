@@ -1,0 +1,4 @@
+public interface ICanPauseChecker
+{
+    bool CanPause();
+}

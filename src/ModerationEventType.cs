@@ -1,0 +1,10 @@
+public enum ModerationEventType
+{
+    VerifyPassword,
+    LoginSuccess,
+    LoginFail,
+    NotEnabled,
+    DubSubmitted,
+    ApprovalSubmitted,
+    InputTimeExpired,
+}

@@ -1,0 +1,6 @@
+public enum ProfanityFilterType
+{
+    None,
+    Moderate,
+    Strict
+}

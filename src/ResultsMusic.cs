@@ -1,0 +1,7 @@
+public class ResultsMusic : MusicPlayer<ResultsMusic>
+{
+    public void ForceStop()
+    {
+        Stop();
+    }
+}

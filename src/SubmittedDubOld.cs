@@ -1,0 +1,5 @@
+public class SubmittedDubOld
+{
+    public string userId;
+    public string dub;
+}

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+// The start: does the engine's part (loads a scene, runs the player loop) and turns typed commands into what a person does.
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        int dataArg = Array.IndexOf(args, "--data");
+        if (dataArg >= 0)
+        {
+            Application.persistentDataPath = args[dataArg + 1];
+            args = args.Where((_, i) => i != dataArg && i != dataArg + 1).ToArray();
+        }
+        Boot(args.Length > 0 ? args[0] : Scenes.TITLE);
+
+        var commands = new BlockingCollection<string>();
+        var reader = new Thread(() =>
+        {
+            string line;
+            while ((line = Console.In.ReadLine()) != null)
+            {
+                commands.Add(line);
+            }
+            commands.CompleteAdding();
+        }) { IsBackground = true };
+        reader.Start();
+
+        var clock = Stopwatch.StartNew();
+        while (!Application.isQuitting)
+        {
+            if (commands.TryTake(out string command, 15))
+            {
+                Console.WriteLine("> " + command);
+                Execute(command);
+            }
+            else if (commands.IsCompleted)
+            {
+                break;
+            }
+            float elapsed = (float)clock.Elapsed.TotalSeconds;
+            clock.Restart();
+            EngineLoop.Tick(Math.Min(elapsed, 0.1f));
+        }
+        return 0;
+    }
+
+    public static void Boot(string scene)
+    {
+        Scenes.Register();
+        SceneManager.LoadScene(scene);
+        EngineLoop.Tick(0f);
+    }
+
+    public static void Execute(string line)
+    {
+        string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+        {
+            return;
+        }
+        string rest = words.Length > 1 ? line.Trim().Substring(line.Trim().IndexOf(' ') + 1) : "";
+        try
+        {
+            switch (words[0])
+            {
+                case "call":
+                    Call(words[1], words[2], words.Skip(3).ToArray());
+                    break;
+                case "press":
+                    Press(words[1]);
+                    break;
+                case "wait":
+                    EngineLoop.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
+                    break;
+                case "screen":
+                    Console.WriteLine(Screen());
+                    break;
+                case "quit":
+                    Application.Quit();
+                    break;
+                default:
+                    if (!Phones.Execute(words, rest))
+                    {
+                        Console.WriteLine("unknown command: " + words[0]);
+                    }
+                    break;
+            }
+        }
+        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is MissingMemberException)
+        {
+            Console.WriteLine("bad command: " + e.Message);
+        }
+    }
+
+    // The renderer's stand-in: the texts of every active object, by its path in the hierarchy.
+    public static string Screen()
+    {
+        var lines = Object.FindObjectsOfType<TMP_Text>()
+            .Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text))
+            .Select(t => $"{Path(t.transform)}: {t.text}");
+        return string.Join(Environment.NewLine, lines);
+    }
+
+    private static string Path(Transform t)
+    {
+        return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+    }
+
+    private static void Press(string button)
+    {
+        FieldInfo constant = typeof(InputDeviceManager).GetField(button, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+        Rewired.Player.Press(constant != null ? System.Convert.ToInt32(constant.GetValue(null)) : int.Parse(button));
+    }
+
+    private static void Call(string objectName, string methodName, string[] args)
+    {
+        Component target = Object.FindObjectsOfType<Component>(true)
+            .FirstOrDefault(c => c.GetType().Name == objectName && c.GetType().GetMethods(Flags).Any(m => m.Name == methodName))
+            ?? Object.FindObjectsOfType<MonoBehaviour>(true)
+            .FirstOrDefault(c => c.name == objectName && c.GetType().GetMethods(Flags).Any(m => m.Name == methodName));
+        if (target == null)
+        {
+            Console.WriteLine($"no object {objectName} with {methodName}");
+            return;
+        }
+        MethodInfo method = target.GetType().GetMethods(Flags).First(m => m.Name == methodName && m.GetParameters().Length >= args.Length);
+        ParameterInfo[] parameters = method.GetParameters();
+        object[] values = parameters.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null).ToArray();
+        object result = method.Invoke(target, values);
+        if (result is System.Collections.IEnumerator routine && target is MonoBehaviour behaviour)
+        {
+            behaviour.StartCoroutine(routine);
+        }
+    }
+
+    private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+    private static object Convert(string text, Type type)
+    {
+        if (type.IsEnum)
+        {
+            return Enum.Parse(type, text, true);
+        }
+        Type underlying = Nullable.GetUnderlyingType(type) ?? type;
+        return underlying == typeof(string) ? text : System.Convert.ChangeType(text, underlying, System.Globalization.CultureInfo.InvariantCulture);
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Photon.Pun;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts the program as a user does, on fresh save data, and reads the log and the screen.
+public abstract class StartTest : IDisposable
+{
+    protected readonly List<string> Log = new List<string>();
+
+    protected StartTest()
+    {
+        EngineLoop.Reset();
+        PhotonStandIn.Reset();
+        Application.persistentDataPath = Directory.CreateTempSubdirectory("start-test").FullName;
+        Debug.Logged += Log.Add;
+    }
+
+    protected void Boot(string scene = Scenes.TITLE)
+    {
+        Program.Boot(scene);
+    }
+
+    protected void Type(params string[] commands)
+    {
+        foreach (string command in commands)
+        {
+            Program.Execute(command);
+        }
+    }
+
+    protected bool Logged(string text)
+    {
+        return Log.Exists(line => line.Contains(text));
+    }
+
+    public void Dispose()
+    {
+        Debug.Logged -= Log.Add;
+        EngineLoop.Reset();
+    }
+}
