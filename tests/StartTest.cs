@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Photon.Pun;
 using UnityEngine;
 using Xunit;
@@ -14,6 +15,7 @@ public abstract class StartTest : IDisposable
 
     protected StartTest()
     {
+        Application.streamingAssetsPath = Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "StreamingAssets");
         EngineLoop.Reset();
         PhotonStandIn.Reset();
         Application.persistentDataPath = Directory.CreateTempSubdirectory("start-test").FullName;
@@ -36,6 +38,11 @@ public abstract class StartTest : IDisposable
     protected bool Logged(string text)
     {
         return Log.Exists(line => line.Contains(text));
+    }
+
+    private static string SourceFile([CallerFilePath] string path = "")
+    {
+        return path;
     }
 
     public void Dispose()
