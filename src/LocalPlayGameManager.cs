@@ -511,6 +511,12 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
     {
         _enterDubUi.gameObject.SetActive(false);
         _state = GameState.PlayingBackSubmittedDubs;
+        if (_isServer)
+        {
+            _submittedDubPlaybackUi.SetupStaticSource(_playVideoToDub.GetStaticAudioSource());
+            _submittedDubPlaybackUi.SetPlaybackCompleteCallback(DubPlaybackComplete);
+            _submittedDubPlaybackUi.PlayDubs(_currentClip, _currentRoundDubs.Select(x => new SubmittedDub(x.Key, x.Key, x.Value, null)).ToList());
+        }
     }
     
     bool CheckServerGone()

@@ -416,6 +416,7 @@ public class LocalPlayWebMenu : Singleton<LocalPlayWebMenu>
     public void SettingsPanelClosed()
     {
         _menuBg.SetActive(value: true);
+        RaiseUpMenuPanel();
     }
 
     public void OpenAchievementsPanel()

@@ -14,6 +14,8 @@ using EventType = LocalPlayWebGameManager.LocalPlayEventType;
 // The typed commands of the phones' web page (through the game server's stand-in), the Twitch chat and the folder dialog.
 public static class Phones
 {
+    private static readonly HashSet<string> s_moderated = new HashSet<string>();
+
     public static bool Execute(string[] words, string rest)
     {
         string text = words.Length > 2 ? rest.Substring(rest.IndexOf(' ') + 1) : "";
@@ -30,6 +32,16 @@ public static class Phones
                 return true;
             case "leave":
                 PhotonStandIn.Leave(words[1]);
+                return true;
+            case "rpc":
+                string args = words.Length > 3 ? text.Substring(words[2].Length + 1) : "";
+                PhotonStandIn.CallRpcFromPlayer(PhotonStandIn.Find(words[1]), words[2], args.Length == 0 ? new object[0]
+                    : args.Split(" | ").Select(a => a.StartsWith('[') ? a.Trim('[', ']').Split(';') : (object)a).ToArray());
+                return true;
+            case "rename":
+                var renamed = PhotonStandIn.Find(words[1]);
+                renamed.NickName = words[2];
+                PhotonStandIn.SetPlayerProperties(renamed, new Hashtable { { (byte)255, words[2] } });
                 return true;
             case "dub":
                 Send(words[1], EventType.DubSubmitted, JsonUtility.ToJson(new LocalPlayWebGameManager.LocalPlayDubSubmission
@@ -68,8 +80,9 @@ public static class Phones
                 return true;
             case "approve":
             case "reject":
-                foreach (string dubId in ModerationDubs().Where((_, i) => words.Length < 3 || words.Skip(2).Contains((i + 1).ToString())))
+                foreach (string dubId in ModerationDubs().Where((id, i) => words.Length < 3 ? !s_moderated.Contains(id) : words.Skip(2).Contains((i + 1).ToString())))
                 {
+                    s_moderated.Add(dubId);
                     Moderate(words[1], ModerationEventType.ApprovalSubmitted, new ModerationApprovalEvent
                     {
                         password = SaveDataManager.Instance.GetGameSettings().moderationPassword, dubId = dubId, approved = words[0] == "approve",

@@ -95,18 +95,20 @@ public static class Program
                     break;
             }
         }
-        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is MissingMemberException)
+        catch (Exception e)
         {
-            Console.WriteLine("bad command: " + e.Message);
+            Console.WriteLine("command failed: " + (e.InnerException ?? e).Message);
         }
     }
 
-    // The renderer's stand-in: the texts of every active object, by its path in the hierarchy.
+    // The renderer's stand-in: the texts and the visible images' sprites of every active object, by its path in the hierarchy.
     public static string Screen()
     {
-        var lines = Object.FindObjectsOfType<TMP_Text>()
-            .Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text))
-            .Select(t => $"{Path(t.transform)}: {t.text}");
+        var lines = Object.FindObjectsOfType<UnityEngine.UI.Graphic>()
+            .Where(g => g.isActiveAndEnabled)
+            .Select(g => (g, text: g is TMP_Text t ? t.text : g is UnityEngine.UI.Image i && i.sprite && i.color.a > 0f ? $"[image {i.sprite.name}]" : null))
+            .Where(x => !string.IsNullOrEmpty(x.text))
+            .Select(x => $"{Path(x.g.transform)}: {x.text}");
         return string.Join(Environment.NewLine, lines);
     }
 
@@ -126,14 +128,18 @@ public static class Program
         Component target = Object.FindObjectsOfType<Component>(true)
             .FirstOrDefault(c => c.GetType().Name == objectName && c.GetType().GetMethods(Flags).Any(m => m.Name == methodName))
             ?? Object.FindObjectsOfType<MonoBehaviour>(true)
-            .FirstOrDefault(c => c.name == objectName && c.GetType().GetMethods(Flags).Any(m => m.Name == methodName));
+            .FirstOrDefault(c => (c.name == objectName || Path(c.transform).EndsWith("/" + objectName)) && c.GetType().GetMethods(Flags).Any(m => m.Name == methodName));
         if (target == null)
         {
             Console.WriteLine($"no object {objectName} with {methodName}");
             return;
         }
-        MethodInfo method = target.GetType().GetMethods(Flags).First(m => m.Name == methodName && m.GetParameters().Length >= args.Length);
+        MethodInfo method = target.GetType().GetMethods(Flags).Where(m => m.Name == methodName).OrderBy(m => m.GetParameters().Length < args.Length).First();
         ParameterInfo[] parameters = method.GetParameters();
+        if (args.Length > parameters.Length && parameters.Length > 0)
+        {
+            args = args.Take(parameters.Length - 1).Append(string.Join(" ", args.Skip(parameters.Length - 1))).ToArray();
+        }
         object[] values = parameters.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null).ToArray();
         object result = method.Invoke(target, values);
         if (result is System.Collections.IEnumerator routine && target is MonoBehaviour behaviour)

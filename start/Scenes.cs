@@ -6,6 +6,7 @@ using UnityEngine.Audio;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
+using Photon.Pun;
 using WebServices;
 
 // The scenes' contents: what the title scene, the game scene and the persistent managers hold.
@@ -13,6 +14,8 @@ public static class Scenes
 {
     public const string TITLE = "LocalPlayWebMenu";
     public const string GAME = "LocalPlayWebGame";
+    public const string LOCAL_PLAY = "LocalPlayGame";
+    public const string LOCAL_PLAY_PHONE = "LocalPlayGamePhone";
 
     public static string BotToken = TwitchService.Users[0].Token;
 
@@ -22,6 +25,12 @@ public static class Scenes
     {
         SceneManager.RegisterScene(TITLE, BuildTitle);
         SceneManager.RegisterScene(GAME, BuildGame);
+        SceneManager.RegisterScene(LOCAL_PLAY, () => BuildLocalPlay(true));
+        SceneManager.RegisterScene(LOCAL_PLAY_PHONE, () => BuildLocalPlay(false));
+        foreach (string menu in new[] { "Scenes/LocalPlay/LocalPlayServerMenu", "Scenes/LocalPlay/LocalPlayClientMenu" })
+        {
+            SceneManager.RegisterScene(menu, () => BuildLocalPlayMenu(menu));
+        }
     }
 
     private static void BuildPersistent()
@@ -43,10 +52,13 @@ public static class Scenes
         JsonUtility.FromJsonOverwrite($"{{\"twitchConnectConfig\":{{\"username\":\"{TwitchService.BotLogin}\",\"userToken\":\"{BotToken}\",\"channelName\":\"\"}}}}", twitchData);
         scene.Set(scene.Add<TwitchManager>(), "_initTwitchConnectData", twitchData);
         scene.Add<WhatsNewUi>();
-        scene.Add<AlertUi>();
+        AlertUi alert = scene.Add<AlertUi>();
+        scene.Wire(alert, 0);
+        MenuButton(scene, scene.Get<MenuButtonGroup>(alert, "_confirmButtonGroup"), "Confirm", alert.Confirmed);
         scene.Add<AchievementPopup>();
         scene.ListCount("_unlockedImages", Enum.GetValues(typeof(Achievement)).Length);
-        scene.Add<AchievementIconHolder>();
+        scene.ListCount("_lockedImages", Enum.GetValues(typeof(Achievement)).Length);
+        scene.Set(scene.Add<AchievementIconHolder>(), "_achievements", Enum.GetValues<Achievement>());
         scene.Add<VideoClipThumbnailHelper>();
         scene.Add<Canvas>(null, scene.Add<FilmGrainAnimation>().gameObject);
         scene.Add<FilmGrainBgVideo>();
@@ -55,9 +67,9 @@ public static class Scenes
         scene.Add<TheaterVideoOverlay>();
         scene.Add<LocalPlayWebPlayerList>();
         scene.Add<SteamManager>();
+        scene.Add<SteamAchievementManager>();
         scene.Finish(true);
     }
-
     private static void AddPrefabs(SceneBuilder scene)
     {
         GameObject holder = scene.Add<PrefabHolder>().gameObject;
@@ -71,7 +83,10 @@ public static class Scenes
         scene.Add<TheaterTransitionAnimator>(null, holder).gameObject.SetActive(false);
         scene.Add<RoundResultsUi>(null, holder).gameObject.SetActive(false);
         scene.Add<LocalPlayWebPauseGame>(null, holder);
-        scene.Add<CreditsUi>(null, holder).gameObject.SetActive(false);
+        CreditsUi credits = scene.Add<CreditsUi>(null, holder);
+        scene.Wire(credits, 0);
+        scene.Get<CreditsCast>(credits, "_cast").transform.SetParent(scene.Get<GameObject>(credits, "_pagesHolder").transform, false);
+        scene.Get<GameObject>(credits, "_nextGameCountdownHolder").AddComponent<TextMeshProUGUI>().text = "Next game in";
         scene.ListCount("_cards", 6);
         scene.Add<TwitchVoteUi>(null, holder);
         scene.Add<TwoSecondCountdownAnimation>(null, holder).gameObject.SetActive(false);
@@ -94,6 +109,23 @@ public static class Scenes
         })
         {
             scene.Set(options, field, scene.Add(type, null, options.gameObject));
+        }
+        var streaming = scene.Get<OptionsMenuStreaming>(options, "_streamingMenu");
+        var twitchModal = scene.Add<TwitchIntegrationModal>("twitchIntegrationModal", streaming.gameObject);
+        scene.Set(streaming, "_twitchIntegrationModal", twitchModal);
+        scene.Set(twitchModal, "_errorText", scene.Add<TextMeshProUGUI>("errorText", twitchModal.gameObject));
+        scene.Get<TMP_Text>(twitchModal, "_errorText").text = "Código de acceso no válido";
+        var terms = scene.Add<WorkshopTermsModal>("workshopTermsModal", scene.Get<OptionsMenuWorkshop>(options, "_workshopMenu").gameObject);
+        scene.Set(scene.Get<OptionsMenuWorkshop>(options, "_workshopMenu"), "_termsModal", terms);
+        scene.Wire(terms, 0);
+        MenuButton(scene, scene.Get<MenuButtonGroup>(terms, "_menuGroup"), "AcceptTerms", terms.AcceptTerms);
+        MenuButton(scene, scene.Get<MenuButtonGroup>(terms, "_menuGroup"), "Close", terms.CloseMenu);
+        foreach (var (field, prefix) in new[] { ("_clipPacksMenu", "pack"), ("_updateClipPackList", "myPack") })
+        {
+            for (int i = 1; i < 9; i++)
+            {
+                scene.Add<MenuButtonToggle>(prefix + i, scene.Get<OptionsSubMenu>(options, field).gameObject);
+            }
         }
         scene.Add<LoadoutMenu>().gameObject.SetActive(false);
         LocalPlayWebMenu menu = scene.Add<LocalPlayWebMenu>();
@@ -122,7 +154,55 @@ public static class Scenes
         BuildPersistent();
         var scene = new SceneBuilder(GAME);
         AddPrefabs(scene);
-        scene.Add<LocalPlayWebGameManager>();
+        LocalPlayWebGameManager manager = scene.Add<LocalPlayWebGameManager>();
+        LocalPlayWebNextGameUi nextGame = scene.Add<LocalPlayWebNextGameUi>(null, manager.gameObject);
+        MenuButtonGroup nextButtons = scene.Add<MenuButtonGroup>("NextGameOptions", nextGame.gameObject);
+        scene.Set(nextButtons, "_horizontal", true);
+        scene.Set(nextGame, "_nextGameButtons", nextButtons);
+        MenuButton(scene, nextButtons, "SamePlayers", nextGame.StartGameSamePlayers);
+        MenuButton(scene, nextButtons, "NewPlayers", nextGame.StartGameNewPlayers);
+        MenuButton(scene, nextButtons, "Quit", nextGame.Quit);
+        MenuButtonGroup cancel = scene.Add<MenuButtonGroup>("CancelOptions", nextGame.gameObject);
+        scene.Set(nextGame, "_cancelButtonGroup", cancel.gameObject);
+        MenuButton(scene, cancel, "Cancel", nextGame.CancelStartGameCountdown);
+        scene.Finish();
+    }
+
+    // The older local-play mode: this app as the room's master (the TV) or as a phone that joined the master's room.
+    private static void BuildLocalPlay(bool master)
+    {
+        if (master)
+        {
+            PhotonStandIn.MakeLocalMaster("OLDPLAY", "host");
+        }
+        else
+        {
+            PhotonStandIn.JoinAsClient("OLDPLAY", "phone", "host");
+        }
+        BuildPersistent();
+        var scene = new SceneBuilder(LOCAL_PLAY);
+        LocalPlayGameManager manager = scene.Add<LocalPlayGameManager>();
+        GameObject main = scene.Add<Canvas>("mainUi", manager.gameObject).gameObject;
+        scene.Set(manager, "_mainUi", main);
+        scene.Set(manager, "_infoText", scene.Add<TextMeshProUGUI>("infoText", main));
+        foreach (var (field, type) in new[]
+        {
+            ("_waitingToJoinUi", typeof(LocalPlayWaitForPlayersToJoinUi)), ("_playVideoToDub", typeof(LocalPlayVideoToDub)),
+            ("_enterDubUi", typeof(LocalPlayDubMovieUi)), ("_submittedDubPlaybackUi", typeof(LocalPlayDubPlayback)), ("_dubVoteUi", typeof(LocalPlayVoteOnDubs)),
+        })
+        {
+            scene.Set(manager, field, scene.Add(type, null, main));
+        }
+        TextMeshProUGUI hostGone = scene.Add<TextMeshProUGUI>("hostGone", manager.gameObject);
+        hostGone.text = "El anfitrion se ha ido";
+        scene.Set(manager, "_hostGone", hostGone.gameObject);
+        scene.Finish();
+    }
+
+    private static void BuildLocalPlayMenu(string name)
+    {
+        var scene = new SceneBuilder(name);
+        scene.Add<TextMeshProUGUI>("title").text = name;
         scene.Finish();
     }
 }

@@ -32,6 +32,7 @@ public abstract class StartTest : IDisposable
         foreach (string command in commands)
         {
             Program.Execute(command);
+            EngineLoop.Tick(0f);
         }
     }
 
