@@ -129,7 +129,8 @@ public static class Scenes
         }
         scene.Add<LoadoutMenu>().gameObject.SetActive(false);
         LocalPlayWebMenu menu = scene.Add<LocalPlayWebMenu>();
-        MenuButtonGroup buttons = scene.Add<MenuButtonGroup>("MenuOptions");
+        AddGame(scene);
+        MenuButtonGroup buttons = scene.Add<MenuButtonGroup>("MenuOptions", menu.gameObject);
         scene.Set(buttons, "_horizontal", true);
         scene.Set(menu, "_menuOptions", buttons);
         MenuButton(scene, buttons, "Play", menu.OpenLoadout);
@@ -154,6 +155,12 @@ public static class Scenes
         BuildPersistent();
         var scene = new SceneBuilder(GAME);
         AddPrefabs(scene);
+        AddGame(scene);
+        scene.Finish();
+    }
+
+    private static void AddGame(SceneBuilder scene)
+    {
         LocalPlayWebGameManager manager = scene.Add<LocalPlayWebGameManager>();
         LocalPlayWebNextGameUi nextGame = scene.Add<LocalPlayWebNextGameUi>(null, manager.gameObject);
         MenuButtonGroup nextButtons = scene.Add<MenuButtonGroup>("NextGameOptions", nextGame.gameObject);
@@ -165,7 +172,6 @@ public static class Scenes
         MenuButtonGroup cancel = scene.Add<MenuButtonGroup>("CancelOptions", nextGame.gameObject);
         scene.Set(nextGame, "_cancelButtonGroup", cancel.gameObject);
         MenuButton(scene, cancel, "Cancel", nextGame.CancelStartGameCountdown);
-        scene.Finish();
     }
 
     // The older local-play mode: this app as the room's master (the TV) or as a phone that joined the master's room.

@@ -10,7 +10,7 @@ public class AchievementTests : StartTest
     private static readonly string[] Lobby =
     {
         "wait 9", "call LocalPlayWebMenu OpenLoadout", "wait 2", "call roundLength Previous", "call roundLength Previous",
-        "call OptionsMenuLoadout StartGame", "wait 3", "join ana", "join ben", "join cy", "wait 1", "press 1", "wait 8", "skip ana", "wait 10",
+        "call OptionsMenuLoadout StartGame", "wait 3", "join ana", "join ben", "join cy", "wait 1", "press 1", "wait 8", "skip ana",
     };
 
     // ana dubs first, so the others' first votable dub is hers and hers is cy's: ana wins every round, ben gets no votes.
@@ -28,9 +28,18 @@ public class AchievementTests : StartTest
         return Log.Count(line => line == "[steam] achievement " + achievement);
     }
 
-    private void PlayRounds()
+    private void StartDubTime()
     {
-        foreach (int round in new[] { 1, 2, 3 })
+        Type(Lobby);
+        for (int i = 0; i < 300 && !Logged("[audio] enterDubClip"); i++)
+        {
+            Type("wait 0.1");
+        }
+    }
+
+    private void PlayRounds(int first)
+    {
+        for (int round = first; round <= 3; round++)
         {
             Type($"dub ana Line {round} from ana", $"dub cy Line {round} from cy", $"dub ben Line {round} from ben");
             Type(Votes);
@@ -41,12 +50,12 @@ public class AchievementTests : StartTest
     public void GameUnlocksAchievementsInSteamStoreOnce()
     {
         Boot();
-        Type(Lobby);
-        Type("dub ana Who goes there", "dub cy Nobody at all", "wait 57", "dub ben Open the door");
+        StartDubTime();
+        Type("dub ana Who goes there", "dub cy Nobody at all", "wait 58.5", "dub ben Open the door");
         Type(Votes);
-        PlayRounds();
+        PlayRounds(2);
         Type("wait 60", "call LocalPlayWebNextGameUi StartGameSamePlayers", "wait 20");
-        PlayRounds();
+        PlayRounds(1);
         Type("wait 60");
 
         var expected = new[]
@@ -60,12 +69,12 @@ public class AchievementTests : StartTest
 
     [Theory]
     [InlineData(0, Achievement.QUICK_DUB_RESPONSE)]
-    [InlineData(57, Achievement.LAST_SECOND_RESPONSE)]
+    [InlineData(58.5, Achievement.LAST_SECOND_RESPONSE)]
     [InlineData(20, null)]
     public void DubTimeDecidesQuickOrLastSecond(float delay, Achievement? expected)
     {
         Boot();
-        Type(Lobby);
+        StartDubTime();
         Type($"wait {delay}", "dub ana Hello");
 
         Assert.True(Logged("[steam] achievement SUBMIT_FIRST_DUB"));

@@ -7,12 +7,22 @@ public class LocalPlayTests : StartTest
     private void Lobby()
     {
         Boot(Scenes.LOCAL_PLAY);
-        Type("join ana", "join ben", "join cy", "wait 1", "call LocalPlayWaitForPlayersToJoinUi StartGame", "wait 12");
+        Type("join ana", "join ben", "join cy", "wait 1", "call LocalPlayWaitForPlayersToJoinUi StartGame");
+    }
+
+    private void WaitForRpc(string method, int count)
+    {
+        for (int i = 0; i < 200 && PhotonStandIn.SentRpcs.Count(r => r.Method == method) < count; i++)
+        {
+            Type("wait 0.5");
+        }
     }
 
     private void Round(int round, params string[] votes)
     {
-        Type($"rpc ana DubSubmittedRpc Line {round} ana", $"rpc ben DubSubmittedRpc Line {round} ben", $"rpc cy DubSubmittedRpc Line {round} cy", "wait 40");
+        WaitForRpc("EnterYourDub", round);
+        Type($"rpc ana DubSubmittedRpc Line {round} ana", $"rpc ben DubSubmittedRpc Line {round} ben", $"rpc cy DubSubmittedRpc Line {round} cy");
+        WaitForRpc("SetupVotingRpc", round);
         Type(votes);
         Type("wait 3");
     }
@@ -23,13 +33,11 @@ public class LocalPlayTests : StartTest
         Lobby();
         Round(1, "rpc ana SubmitVoteRpc ben-3", "rpc ben SubmitVoteRpc ana-2", "rpc cy SubmitVoteRpc ana-2");
         string results = Program.Screen();
-        Type("wait 19");
         Round(2, "rpc ana SubmitVoteRpc cy-4", "rpc ben SubmitVoteRpc ana-2", "rpc cy SubmitVoteRpc ana-2");
-        Type("wait 19");
         Round(3, "rpc ana SubmitVoteRpc ben-3", "rpc ben SubmitVoteRpc ana-2", "rpc cy SubmitVoteRpc ana-2");
-        Type("wait 9");
+        WaitForRpc("DisconnectGameOverRpc", 1);
         string end = Program.Screen();
-        Type("wait 20");
+        Type("wait 5");
 
         Assert.Equal(3, PhotonStandIn.SentRpcs.Count(r => r.Method == "SetupVotingRpc"));
         Assert.True(Logged("[tts] Line 2 ben"));
@@ -86,6 +94,7 @@ public class LocalPlayTests : StartTest
     public void NoDubsMeansAnotherWait()
     {
         Lobby();
+        WaitForRpc("EnterYourDub", 1);
         Type("wait 46");
 
         Assert.True(Logged("[speech] Vamos, al menos uno de ustedes tiene que presentar algo. Intentemoslo de nuevo"));

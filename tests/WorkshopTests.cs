@@ -67,7 +67,7 @@ public class WorkshopTests : StartTest
     [InlineData("nosub", "Falta la carpeta de subtitulos")]
     [InlineData("few", "Incluye al menos 5 clips")]
     [InlineData("nosrt", "Falta el archivo srt del clip: Pack5-m-1.50-4.0.mp4")]
-    [InlineData("nodub", "le falta la seccion [male_dub] o [female_dub] para el clip: Pack1")]
+    [InlineData("nodub", "Al archivo de subtitulos le falta la seccion [male_dub] o [female_dub] para el clip: Pack")]
     [InlineData("big", "La imagen de previsualizacion debe ser inferior a 1 MB")]
     public void BadFolderGivesItsMessageAndCannotUpload(string name, string message)
     {
