@@ -10,7 +10,7 @@ using Photon.Pun;
 using WebServices;
 
 // The scenes' contents: what the title scene, the game scene and the persistent managers hold.
-public static class Scenes
+public static partial class Scenes
 {
     public const string TITLE = "LocalPlayWebMenu";
     public const string GAME = "LocalPlayWebGame";
@@ -31,6 +31,7 @@ public static class Scenes
         {
             SceneManager.RegisterScene(menu, () => BuildLocalPlayMenu(menu));
         }
+        RegisterDevScenes();
     }
 
     private static void BuildPersistent()

@@ -142,6 +142,18 @@ public class ScoresTests : StartTest
         Assert.Contains("MenuOptions/Play/Label: Play", Program.Screen());
     }
 
+    [Fact]
+    public void NewPlayersFromTheNextGamePanelOpenANewRoom()
+    {
+        StartThreeRounds();
+        Round(1, "vote ana 1", "vote ben 1", "vote cy 1");
+        NextRound(2, "vote ana 1", "vote ben 1", "vote cy 1");
+        NextRound(3, "vote ana 1", "vote ben 1", "vote cy 1");
+        Type("wait 40", "press 5", "press 1", "wait 5");
+        Assert.Equal(2, Log.Count(line => line.Contains("created room")));
+        Assert.Contains("Waiting for players...", Program.Screen());
+    }
+
     [Theory]
     [InlineData("Quit", true)]
     [InlineData("ReturnToMenu", false)]

@@ -19,11 +19,6 @@ namespace Photon.Pun
         public static Room CurrentRoom { get; internal set; }
         public static Player LocalPlayer { get; internal set; } = new Player(-1, "", true);
 
-        public static ClientState NetworkClientState
-        {
-            get { return State; }
-        }
-
         public static bool IsConnected
         {
             get { return State != ClientState.PeerCreated && State != ClientState.Disconnected; }

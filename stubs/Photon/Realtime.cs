@@ -126,7 +126,6 @@ namespace Photon.Realtime
     {
         public static readonly RaiseEventOptions Default = new RaiseEventOptions();
 
-        public EventCaching CachingOption;
         public ReceiverGroup Receivers;
         public int[] TargetActors;
     }

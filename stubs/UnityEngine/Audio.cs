@@ -30,12 +30,6 @@ namespace UnityEngine
             Array.Copy(data, 0, _data, offsetSamples * channels, Math.Min(data.Length, _data.Length - offsetSamples * channels));
             return true;
         }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            Array.Copy(_data, offsetSamples * channels, data, 0, Math.Min(data.Length, _data.Length - offsetSamples * channels));
-            return true;
-        }
     }
 
     public partial class AudioSource : Behaviour
@@ -79,15 +73,6 @@ namespace UnityEngine
             {
                 _playing = false;
                 _paused = true;
-            }
-        }
-
-        public void UnPause()
-        {
-            if (_paused)
-            {
-                _playing = true;
-                _paused = false;
             }
         }
 

@@ -54,7 +54,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
 
         private static void Write(LogType type, object message)
         {
@@ -241,7 +240,6 @@ namespace UnityEngine.CrashReportHandler
 
         public static void SetUserMetadata(string key, string value) => s_metadata[key] = value;
 
-        public static string GetUserMetadata(string key) => s_metadata.TryGetValue(key, out string value) ? value : null;
     }
 }
 

@@ -184,7 +184,6 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone { get; private set; }
         public string error { get; private set; }
-        public byte[] bytes => _bytes ?? Array.Empty<byte>();
         public string text => _bytes == null ? "" : Encoding.UTF8.GetString(_bytes);
         public override bool keepWaiting => !isDone;
 

@@ -30,7 +30,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetInstanceID() => _instanceId;
 
         public override string ToString() => $"{name} ({GetType().FullName})";
         public override bool Equals(object other) => other is Object o ? this == o : other is null && IsNull(this);

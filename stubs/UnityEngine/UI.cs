@@ -14,7 +14,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] private protected List<Delegate> _listeners = new List<Delegate>();
 
-        public void RemoveAllListeners() => _listeners.Clear();
     }
 
     [Serializable]
@@ -92,7 +91,6 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public partial class Canvas : Behaviour
     {
-        public int sortingOrder { get; set; }
     }
 
     public partial class CanvasGroup : Behaviour

@@ -50,8 +50,6 @@ namespace UnityEngine.Video
         private double _time;
         private double _length;
         private Texture _texture;
-        private readonly bool[] _mutedTracks = new bool[8];
-        private readonly float[] _trackVolumes = { 1, 1, 1, 1, 1, 1, 1, 1 };
         private string _url;
         private AudioSource _targetAudioSource;
 
@@ -106,8 +104,6 @@ namespace UnityEngine.Video
             set => time = value / (double)frameRate;
         }
 
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) => _trackVolumes[trackIndex] = volume;
-        public void SetDirectAudioMute(ushort trackIndex, bool mute) => _mutedTracks[trackIndex] = mute;
 
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source) => _targetAudioSource = source;
 
