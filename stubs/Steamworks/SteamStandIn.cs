@@ -64,6 +64,10 @@ namespace Steamworks
             item.subscribed = true;
             CopyFolder(folderToCopy, InstallFolder(item.id));
             SaveItems(items);
+            if (SteamAPI.IsInitialized)
+            {
+                SteamAPI.QueueCallback(new DownloadItemResult_t { m_unAppID = SteamUtils.GetAppID(), m_nPublishedFileId = new PublishedFileId_t(item.id), m_eResult = EResult.k_EResultOK });
+            }
             return item.id;
         }
 
