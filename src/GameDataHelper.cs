@@ -38,8 +38,6 @@ public class GameDataHelper
         @"\b(ass|asses|arse|damn\w*|hell|crap\w*|piss\w*|boob\w*|tit|tits|balls|douche\w*|prick\w*|wank\w*|bollocks)\b",
         RegexOptions.IgnoreCase);
 
-    private static int s_gamesCompleted;
-
     private readonly List<PlayerAndColor> _players = new List<PlayerAndColor>();
     private readonly List<PlayerAndColor> _audience = new List<PlayerAndColor>();
     private readonly List<string> _bannedPlayerIds = new List<string>();
@@ -727,14 +725,15 @@ public class GameDataHelper
     private void CheckGameCompleteAchievements(List<LeaderboardEntry> entries)
     {
         SaveDataGameSettings settings = SaveDataManager.Instance.GetGameSettings();
-        s_gamesCompleted++;
+        settings.gamesCompleted++;
+        SaveDataManager.Instance.Save();
         _gamesWithSamePlayers = _samePlayers ? _gamesWithSamePlayers + 1 : 1;
 
         AchievementManager.UnlockAchievement(Achievement.COMPLETED_FIRST_GAME);
-        UnlockWhenReached(s_gamesCompleted, 8, Achievement.COMPLETED_8_GAMES);
-        UnlockWhenReached(s_gamesCompleted, 16, Achievement.COMPLETED_16_GAMES);
-        UnlockWhenReached(s_gamesCompleted, 35, Achievement.COMPLETED_35_GAMES);
-        UnlockWhenReached(s_gamesCompleted, 70, Achievement.COMPLETED_70_GAMES);
+        UnlockWhenReached(settings.gamesCompleted, 8, Achievement.COMPLETED_8_GAMES);
+        UnlockWhenReached(settings.gamesCompleted, 16, Achievement.COMPLETED_16_GAMES);
+        UnlockWhenReached(settings.gamesCompleted, 35, Achievement.COMPLETED_35_GAMES);
+        UnlockWhenReached(settings.gamesCompleted, 70, Achievement.COMPLETED_70_GAMES);
         UnlockWhenReached(_gamesWithSamePlayers, 2, Achievement.SAME_PLAYERS_2_GAMES);
         UnlockWhenReached(_gamesWithSamePlayers, 5, Achievement.SAME_PLAYERS_5_GAMES);
         UnlockWhenReached(_gamesWithSamePlayers, 10, Achievement.SAME_PLAYERS_10_GAMES);

@@ -45,6 +45,7 @@ public class SaveDataGameSettings
 
     public int lastSeenWhatsNewVersion;
     public bool showSteamworkshopWhatsNew = true;
+    public int gamesCompleted;
 
     public bool TwitchIntegrationSetup()
     {
