@@ -7,13 +7,11 @@ using UnityEngine;
 /// </summary>
 public class DubPlaybackHelper
 {
-    public string text;
     public bool isSoundEffect;
     public AudioClip audioClip;
 
     public DubPlaybackHelper(string text, bool isSoundEffect, Gender? gender, string languageCode)
     {
-        this.text = text;
         this.isSoundEffect = isSoundEffect;
         WtdTtsManager.Instance.GenerateAudioClip(text, gender, clip => audioClip = clip, languageCode);
     }

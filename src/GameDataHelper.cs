@@ -81,14 +81,8 @@ public class GameDataHelper
         _players.Clear();
         foreach (Player player in players)
         {
-            PlayerAndColor playerAndColor = new PlayerAndColor(player.GetInternalPlayerID(), player.NickName,
-                playerColorsOptions[_players.Count % playerColorsOptions.Length]);
-            AudioClip nameAudioClip;
-            if (playerAudioClipMap != null && playerAudioClipMap.TryGetValue(playerAndColor.userId, out nameAudioClip))
-            {
-                playerAndColor.nameAudioClip = nameAudioClip;
-            }
-            _players.Add(playerAndColor);
+            _players.Add(new PlayerAndColor(player.GetInternalPlayerID(), player.NickName,
+                playerColorsOptions[_players.Count % playerColorsOptions.Length]));
         }
 
         _audience.Clear();

@@ -5,7 +5,6 @@ public class PlayerAndColor
     public string userId;
     public string name;
     public Color color;
-    public AudioClip nameAudioClip;
 
     public PlayerAndColor(string userId, string name, Color color)
     {
@@ -16,6 +15,6 @@ public class PlayerAndColor
 
     public PlayerVoteInfo ToPlayerVoteInfo()
     {
-        return new PlayerVoteInfo(userId, name, color);
+        return new PlayerVoteInfo(name);
     }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// The theater frame shown over the clips while a round plays.
 public class TheaterVideoOverlay : Singleton<TheaterVideoOverlay>
 {
     [SerializeField] private GameObject _overlay;

@@ -78,6 +78,9 @@ public static class Program
                 case "press":
                     Press(words[1]);
                     break;
+                case "key":
+                    Input.PressKey(Enum.Parse<KeyCode>(words[1], true));
+                    break;
                 case "wait":
                     EngineLoop.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
                     break;

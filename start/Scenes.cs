@@ -71,6 +71,7 @@ public static partial class Scenes
         scene.Add<SteamAchievementManager>();
         scene.Finish(true);
     }
+
     private static void AddPrefabs(SceneBuilder scene)
     {
         GameObject holder = scene.Add<PrefabHolder>().gameObject;

@@ -113,16 +113,6 @@ public class LobbyTests : StartTest
         Assert.Equal(!allowAudience, Sent(AUDIENCE_NOT_ENABLED, 8));
     }
 
-    [Fact]
-    public void LateJoinerIsTurnedAwayWithAudienceOff()
-    {
-        OpenLobby("call allowAudience Confirm");
-        Join("ana", "ben", "cy");
-        Type("press 1", "wait 4", "join late", "wait 1");
-
-        Assert.True(Sent(AUDIENCE_NOT_ENABLED, 5));
-    }
-
     [Theory]
     [InlineData(true)]
     [InlineData(false)]

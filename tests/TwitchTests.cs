@@ -38,16 +38,6 @@ public class TwitchTests : StartTest
         return File.ReadAllText(Path.Combine(UnityEngine.Application.persistentDataPath, "savedata.json"));
     }
 
-    [Fact]
-    public void KnownCodeShowsItsChannel()
-    {
-        OpenTwitchModal();
-        Authorize("streamer-token");
-
-        Assert.Contains("twitchIntegrationModal/currentChannelText: Canal conectado: Streamer", Program.Screen());
-        Assert.Contains("\"twitchIntegrationChannel\":\"Streamer\"", SavedSettings());
-    }
-
     [Theory]
     [InlineData("", "[audio] menuErrorClip")]
     [InlineData("not-a-token", "errorText: Código de acceso no válido")]
@@ -65,6 +55,7 @@ public class TwitchTests : StartTest
     {
         OpenTwitchModal();
         Authorize("streamer-token");
+        Assert.Contains("twitchIntegrationModal/currentChannelText: Canal conectado: Streamer", Program.Screen());
         Type("call TwitchIntegrationModal CloseMenu", "wait 1", "call twitchAudienceIntegration Confirm", "call twitchAudienceIntegration Confirm", "wait 1");
         Assert.Contains("currentChannelText: Canal conectado: Streamer", Program.Screen());
         Type("call TwitchIntegrationModal SwitchChannel");

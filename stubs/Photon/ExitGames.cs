@@ -36,8 +36,6 @@ namespace ExitGames.Client.Photon
 
     public partial struct SendOptions
     {
-        public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-
-        public bool Reliability;
+        public static readonly SendOptions SendReliable = new SendOptions();
     }
 }

@@ -34,17 +34,6 @@ namespace Photon.Pun
             get { return LocalPlayer.IsMasterClient; }
         }
 
-        public static int ServerTimestamp
-        {
-            get { return Environment.TickCount; }
-        }
-
-        public static string NickName
-        {
-            get { return LocalPlayer.NickName; }
-            set { LocalPlayer.NickName = value; }
-        }
-
         public static bool ConnectUsingSettings(AppSettings appSettings)
         {
             if (IsConnected)
@@ -65,7 +54,6 @@ namespace Photon.Pun
                 State = ClientState.ConnectedToMasterServer;
                 LocalPlayer.UserId = LocalPlayer.UserId ?? Guid.NewGuid().ToString();
                 PhotonStandIn.Log("connected to master");
-                Dispatch<IConnectionCallbacks>(x => x.OnConnected());
                 Dispatch<IConnectionCallbacks>(x => x.OnConnectedToMaster());
             });
             return true;
@@ -95,7 +83,6 @@ namespace Photon.Pun
                 }
                 EnterRoom(new Room(roomName, roomOptions));
                 PhotonStandIn.Log("created room " + roomName);
-                Dispatch<IMatchmakingCallbacks>(x => x.OnCreatedRoom());
                 Dispatch<IMatchmakingCallbacks>(x => x.OnJoinedRoom());
             });
             return true;
@@ -114,7 +101,6 @@ namespace Photon.Pun
                 ExitRoom();
                 State = ClientState.ConnectedToMasterServer;
                 PhotonStandIn.Log("left room");
-                Dispatch<IMatchmakingCallbacks>(x => x.OnLeftRoom());
                 Dispatch<IConnectionCallbacks>(x => x.OnConnectedToMaster());
             });
             return true;
@@ -152,9 +138,7 @@ namespace Photon.Pun
             }
             var options = raiseEventOptions ?? RaiseEventOptions.Default;
             int[] targets = options.TargetActors ?? CurrentRoom.Players.Keys
-                .Where(x => options.Receivers == ReceiverGroup.All
-                    || (options.Receivers == ReceiverGroup.Others && x != LocalPlayer.ActorNumber)
-                    || (options.Receivers == ReceiverGroup.MasterClient && x == CurrentRoom.MasterClientId))
+                .Where(x => x != LocalPlayer.ActorNumber)
                 .ToArray();
             PhotonStandIn.RecordEvent(eventCode, eventContent, targets);
             if (targets.Contains(LocalPlayer.ActorNumber))
@@ -198,14 +182,9 @@ namespace Photon.Pun
 
         internal static void EndConnection(DisconnectCause cause)
         {
-            bool wasInRoom = InRoom;
             ExitRoom();
             State = ClientState.Disconnected;
             PhotonStandIn.Log("disconnected: " + cause);
-            if (wasInRoom)
-            {
-                Dispatch<IMatchmakingCallbacks>(x => x.OnLeftRoom());
-            }
             Dispatch<IConnectionCallbacks>(x => x.OnDisconnected(cause));
         }
 

@@ -1,5 +1,4 @@
 // Stand-in for Photon's cloud side (the phones' web page and the other players): what the start's phone commands and the tests drive, and the log of what this app sends.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
@@ -126,7 +125,6 @@ namespace Photon.Pun
             room.MasterClientId = actorNumber;
             Player master = room.Players[actorNumber];
             Log("master client is now " + master);
-            PhotonNetwork.Enqueue(() => PhotonNetwork.Dispatch<IInRoomCallbacks>(x => x.OnMasterClientSwitched(master)));
         }
 
         public static void CallRpcFromPlayer(Player sender, string method, params object[] args)

@@ -17,26 +17,17 @@ namespace Photon.Pun
     public enum RpcTarget
     {
         All,
-        Others,
         MasterClient,
-        AllBuffered,
-        OthersBuffered,
-        AllViaServer,
-        AllBufferedViaServer,
     }
 
     public partial struct PhotonMessageInfo
     {
-        public PhotonMessageInfo(Player player, int timestamp, PhotonView view)
+        public PhotonMessageInfo(Player player)
         {
             Sender = player;
-            SentServerTimestamp = timestamp;
-            photonView = view;
         }
 
         public Player Sender { get; }
-        public int SentServerTimestamp { get; }
-        public PhotonView photonView { get; }
     }
 
     public partial class PhotonView : MonoBehaviour
@@ -69,16 +60,9 @@ namespace Photon.Pun
                 return;
             }
             PhotonStandIn.RecordRpc(methodName, target, parameters);
-            bool runHere = target == RpcTarget.All || target == RpcTarget.AllBuffered
-                || (target == RpcTarget.MasterClient && PhotonNetwork.IsMasterClient);
-            bool viaServer = target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer;
-            if (runHere)
+            if (target == RpcTarget.All || PhotonNetwork.IsMasterClient)
             {
                 Execute(methodName, parameters, PhotonNetwork.LocalPlayer);
-            }
-            else if (viaServer)
-            {
-                PhotonNetwork.Enqueue(() => Execute(methodName, parameters, PhotonNetwork.LocalPlayer));
             }
         }
 
@@ -97,7 +81,7 @@ namespace Photon.Pun
                 object[] args = parameters;
                 if (declared.Length == parameters.Length + 1 && declared[declared.Length - 1].ParameterType == typeof(PhotonMessageInfo))
                 {
-                    args = parameters.Concat(new object[] { new PhotonMessageInfo(sender, PhotonNetwork.ServerTimestamp, this) }).ToArray();
+                    args = parameters.Concat(new object[] { new PhotonMessageInfo(sender) }).ToArray();
                 }
                 if (declared.Length != args.Length)
                 {
@@ -162,10 +146,6 @@ namespace Photon.Pun
             PhotonNetwork.RemoveCallbackTarget(this);
         }
 
-        public virtual void OnConnected()
-        {
-        }
-
         public virtual void OnConnectedToMaster()
         {
         }
@@ -174,19 +154,11 @@ namespace Photon.Pun
         {
         }
 
-        public virtual void OnCreatedRoom()
-        {
-        }
-
         public virtual void OnCreateRoomFailed(short returnCode, string message)
         {
         }
 
         public virtual void OnJoinedRoom()
-        {
-        }
-
-        public virtual void OnLeftRoom()
         {
         }
 
@@ -202,15 +174,7 @@ namespace Photon.Pun
         {
         }
 
-        public virtual void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged)
-        {
-        }
-
         public virtual void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps)
-        {
-        }
-
-        public virtual void OnMasterClientSwitched(Player newMasterClient)
         {
         }
     }

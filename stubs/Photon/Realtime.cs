@@ -54,10 +54,6 @@ namespace Photon.Realtime
         {
             Name = name;
             MaxPlayers = options == null ? 0 : options.MaxPlayers;
-            if (options != null && options.CustomRoomProperties != null)
-            {
-                Merge(CustomProperties, options.CustomRoomProperties);
-            }
         }
 
         public string Name { get; }
@@ -75,8 +71,6 @@ namespace Photon.Realtime
         {
             Merge(CustomProperties, propertiesToSet);
             PhotonStandIn.Log("room properties " + PhotonStandIn.Describe(propertiesToSet));
-            var changed = new Hashtable(propertiesToSet);
-            PhotonNetwork.Enqueue(() => PhotonNetwork.Dispatch<IInRoomCallbacks>(x => x.OnRoomPropertiesUpdate(changed)));
             return true;
         }
 
@@ -112,7 +106,6 @@ namespace Photon.Realtime
     {
         public int MaxPlayers { get; set; }
         public bool PublishUserId { get; set; }
-        public Hashtable CustomRoomProperties { get; set; }
     }
 
     public partial class AppSettings
@@ -133,16 +126,6 @@ namespace Photon.Realtime
     public enum ReceiverGroup : byte
     {
         Others = 0,
-        All = 1,
-        MasterClient = 2,
-    }
-
-    public enum EventCaching : byte
-    {
-        DoNotCache = 0,
-        AddToRoomCache = 4,
-        AddToRoomCacheGlobal = 5,
-        RemoveFromRoomCache = 6,
     }
 
     public enum ClientState
@@ -159,42 +142,28 @@ namespace Photon.Realtime
 
     public enum DisconnectCause
     {
-        None,
         ExceptionOnConnect,
-        DnsExceptionOnConnect,
-        Exception,
         ServerTimeout,
-        ClientTimeout,
-        DisconnectByServerLogic,
-        DisconnectByServerReasonUnknown,
-        InvalidAuthentication,
-        MaxCcuReached,
-        InvalidRegion,
         DisconnectByClientLogic,
     }
 
     public interface IConnectionCallbacks
     {
-        void OnConnected();
         void OnConnectedToMaster();
         void OnDisconnected(DisconnectCause cause);
     }
 
     public interface IMatchmakingCallbacks
     {
-        void OnCreatedRoom();
         void OnCreateRoomFailed(short returnCode, string message);
         void OnJoinedRoom();
-        void OnLeftRoom();
     }
 
     public interface IInRoomCallbacks
     {
         void OnPlayerEnteredRoom(Player newPlayer);
         void OnPlayerLeftRoom(Player otherPlayer);
-        void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged);
         void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps);
-        void OnMasterClientSwitched(Player newMasterClient);
     }
 
     public interface IOnEventCallback

@@ -12,9 +12,7 @@ namespace SimpleFileBrowser
 
         public enum PickMode
         {
-            Files = 0,
-            Folders = 1,
-            FilesAndFolders = 2
+            Folders = 1
         }
 
         private static OnSuccess s_onSuccess;

@@ -1,5 +1,4 @@
 // Stand-in for the Steam client's storage: the control hook for the start and tests (root folder, workshop items kept on disk, subscribing).
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -66,7 +65,7 @@ namespace Steamworks
             SaveItems(items);
             if (SteamAPI.IsInitialized)
             {
-                SteamAPI.QueueCallback(new DownloadItemResult_t { m_unAppID = SteamUtils.GetAppID(), m_nPublishedFileId = new PublishedFileId_t(item.id), m_eResult = EResult.k_EResultOK });
+                SteamAPI.QueueCallback(new DownloadItemResult_t { m_nPublishedFileId = new PublishedFileId_t(item.id) });
             }
             return item.id;
         }

@@ -11,8 +11,7 @@ namespace Steamworks
     public enum EItemUpdateStatus
     {
         k_EItemUpdateStatusInvalid = 0,
-        k_EItemUpdateStatusUploadingContent = 3,
-        k_EItemUpdateStatusCommittingChanges = 5
+        k_EItemUpdateStatusUploadingContent = 3
     }
 
     public enum ERemoteStoragePublishedFileVisibility
@@ -138,7 +137,6 @@ namespace Steamworks
     public struct SteamUGCDetails_t
     {
         public PublishedFileId_t m_nPublishedFileId;
-        public EResult m_eResult;
         public string m_rgchTitle;
     }
 
@@ -152,7 +150,6 @@ namespace Steamworks
     public struct SubmitItemUpdateResult_t
     {
         public EResult m_eResult;
-        public bool m_bUserNeedsToAcceptWorkshopLegalAgreement;
         public PublishedFileId_t m_nPublishedFileId;
     }
 
@@ -161,20 +158,16 @@ namespace Steamworks
         public UGCQueryHandle_t m_handle;
         public EResult m_eResult;
         public uint m_unNumResultsReturned;
-        public uint m_unTotalMatchingResults;
     }
 
     public struct DownloadItemResult_t
     {
-        public AppId_t m_unAppID;
         public PublishedFileId_t m_nPublishedFileId;
-        public EResult m_eResult;
     }
 
     public struct UserStatsReceived_t
     {
         public ulong m_nGameID;
         public EResult m_eResult;
-        public CSteamID m_steamIDUser;
     }
 }

@@ -65,13 +65,7 @@ namespace Steamworks
                 return false;
             }
 
-            var installed = Directory.Exists(SteamStandIn.InstallFolder(nPublishedFileID.m_PublishedFileId));
-            SteamAPI.QueueCallback(new DownloadItemResult_t
-            {
-                m_unAppID = SteamUtils.GetAppID(),
-                m_nPublishedFileId = nPublishedFileID,
-                m_eResult = installed ? EResult.k_EResultOK : EResult.k_EResultFileNotFound
-            });
+            SteamAPI.QueueCallback(new DownloadItemResult_t { m_nPublishedFileId = nPublishedFileID });
             return true;
         }
 
@@ -187,8 +181,7 @@ namespace Steamworks
             {
                 m_handle = handle,
                 m_eResult = found ? EResult.k_EResultOK : EResult.k_EResultFail,
-                m_unNumResultsReturned = found ? (uint)details.Count : 0,
-                m_unTotalMatchingResults = found ? (uint)details.Count : 0
+                m_unNumResultsReturned = found ? (uint)details.Count : 0
             };
             return SteamAPI.QueueCallResult(() => result);
         }
@@ -211,7 +204,6 @@ namespace Steamworks
             s_queries[handle] = items.Select(i => new SteamUGCDetails_t
             {
                 m_nPublishedFileId = new PublishedFileId_t(i.id),
-                m_eResult = EResult.k_EResultOK,
                 m_rgchTitle = i.title
             }).ToList();
             return new UGCQueryHandle_t(handle);

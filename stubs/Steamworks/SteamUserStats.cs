@@ -29,8 +29,7 @@ namespace Steamworks
             SteamAPI.QueueCallback(new UserStatsReceived_t
             {
                 m_nGameID = (ulong)new CGameID(SteamUtils.GetAppID()),
-                m_eResult = EResult.k_EResultOK,
-                m_steamIDUser = SteamUser.GetSteamID()
+                m_eResult = EResult.k_EResultOK
             });
             return true;
         }

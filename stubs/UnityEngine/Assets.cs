@@ -64,16 +64,12 @@ namespace UnityEngine
         internal Color _clearedTo;
 
         public static RenderTexture active { get; set; }
-        public int depth { get; set; }
 
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
         }
-
-        public bool IsCreated() => _created;
 
         public bool Create() => _created = true;
 
@@ -82,20 +78,14 @@ namespace UnityEngine
 
     public enum SpriteMeshType
     {
-        FullRect,
         Tight
     }
 
     public sealed partial class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+            return new Sprite { name = texture != null ? texture.name : "" };
         }
     }
 
@@ -161,18 +151,6 @@ namespace UnityEngine
                 _assets[name] = EngineLoop.CreatePrefab(name);
             }
             return _assets[name];
-        }
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects)
-            {
-                foreach (GameObject asset in _assets.Values.Where(a => a != null))
-                {
-                    Destroy(asset);
-                }
-            }
-            _assets.Clear();
         }
     }
 

@@ -34,18 +34,14 @@ namespace UnityEngine
 
     public partial class AudioSource : Behaviour
     {
-        private readonly List<float> _oneShotsLeft = new List<float>();
         private bool _playing;
-        private bool _paused;
         private float _time;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool isPlaying => _playing || _oneShotsLeft.Count > 0;
+        public bool isPlaying => _playing;
 
         public float time
         {
@@ -64,32 +60,12 @@ namespace UnityEngine
                 _time = 0;
             }
             _playing = true;
-            _paused = false;
-        }
-
-        public void Pause()
-        {
-            if (_playing)
-            {
-                _playing = false;
-                _paused = true;
-            }
         }
 
         public void Stop()
         {
             _playing = false;
-            _paused = false;
             _time = 0;
-            _oneShotsLeft.Clear();
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-            if (clip != null)
-            {
-                _oneShotsLeft.Add(clip.length / Math.Abs(pitch == 0 ? 1 : pitch));
-            }
         }
 
         internal override void EngineEnabled()
@@ -107,20 +83,11 @@ namespace UnityEngine
 
         internal override void EngineTick()
         {
-            float dt = Time.deltaTime * pitch;
-            for (int i = _oneShotsLeft.Count - 1; i >= 0; i--)
-            {
-                _oneShotsLeft[i] -= Time.deltaTime;
-                if (_oneShotsLeft[i] <= 0)
-                {
-                    _oneShotsLeft.RemoveAt(i);
-                }
-            }
             if (!_playing || clip == null)
             {
                 return;
             }
-            _time += dt;
+            _time += Time.deltaTime;
             if (_time < clip.length)
             {
                 return;

@@ -47,13 +47,9 @@ namespace UnityEngine
         public static event Action<string> Logged;
 
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
 
         private static void Write(LogType type, object message)
         {
@@ -90,7 +86,6 @@ namespace UnityEngine
             set => s_persistentDataPath = value;
         }
 
-        public static string version { get; set; } = "1.0.0";
         public static bool isQuitting { get; set; }
 
         public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
@@ -113,24 +108,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        UpArrow = 273,
-        DownArrow = 274,
-        RightArrow = 275,
-        LeftArrow = 276,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303,
-        LeftShift = 304,
-        RightControl = 305,
-        LeftControl = 306
+        UpArrow = 273
     }
 
     public partial class Input
@@ -196,7 +174,6 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static Resolution[] resolutions => (Resolution[])s_modes.Clone();
-        public static Resolution currentResolution => s_modes[^1];
 
         public static bool fullScreen { get; set; } = true;
 

@@ -359,7 +359,7 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var coroutine = new Coroutine { _owner = owner, _root = routine };
+            var coroutine = new Coroutine { _owner = owner };
             coroutine._stack.Push(routine);
             owner._coroutines.Add(coroutine);
             s_coroutines.Add(coroutine);

@@ -14,7 +14,6 @@ namespace UnityEngine.Networking
     {
         internal byte[] _data;
 
-        public byte[] data => _data;
         public string text => _data == null ? null : Encoding.UTF8.GetString(_data);
 
         public void Dispose()
@@ -47,7 +46,6 @@ namespace UnityEngine.Networking
 
     public partial class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public partial class UnityWebRequest : IDisposable
@@ -57,8 +55,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         private readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
@@ -80,8 +77,6 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
-        public bool isDone { get; private set; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
 
@@ -89,11 +84,10 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            var operation = new UnityWebRequestAsyncOperation();
             EngineLoop.RunNextFrame(() =>
             {
                 WebResponseInfo response = WebRequests.Send(method, url, _headers, uploadHandler?.data);
-                responseCode = response.StatusCode;
                 if (downloadHandler != null)
                 {
                     downloadHandler._data = response.Body ?? Array.Empty<byte>();
@@ -112,7 +106,6 @@ namespace UnityEngine.Networking
                 {
                     result = Result.Success;
                 }
-                isDone = true;
                 operation.Complete();
             });
             return operation;
@@ -150,21 +143,12 @@ namespace UnityEngine
     {
         private byte[] _bytes;
 
-        public WWW(string url) : this(url, null, new Dictionary<string, string>())
-        {
-        }
-
-        public WWW(string url, byte[] postData) : this(url, postData, new Dictionary<string, string>())
-        {
-        }
-
         public WWW(string url, byte[] postData, Hashtable headers) : this(url, postData, ToDictionary(headers))
         {
         }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             EngineLoop.RunNextFrame(() =>
             {
                 WebResponseInfo response = WebRequests.Send(postData == null ? "GET" : "POST", url, headers ?? new Dictionary<string, string>(), postData);
@@ -181,7 +165,6 @@ namespace UnityEngine
             });
         }
 
-        public string url { get; }
         public bool isDone { get; private set; }
         public string error { get; private set; }
         public string text => _bytes == null ? "" : Encoding.UTF8.GetString(_bytes);

@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public Transform root => _parent == null ? this : _parent.root;
         public int childCount => _children.Count;
-        public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
 
         public Vector3 position
@@ -57,16 +56,6 @@ namespace UnityEngine
         }
 
         public Transform GetChild(int index) => _children[index];
-
-        public Transform Find(string n)
-        {
-            Transform current = this;
-            foreach (string part in n.Split('/'))
-            {
-                current = current?._children.Find(c => c.name == part);
-            }
-            return current;
-        }
 
         public void SetSiblingIndex(int index)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UI (Graphic, Image, RawImage, Text, Button, Canvas, CanvasGroup), UnityEvent and pointer events; values are held, nothing is drawn.
+// Stand-in for the Unity engine: UI (Graphic, Image, RawImage, Text, Button, Canvas), UnityEvent and pointer events; values are held, nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -7,7 +7,6 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
     public abstract partial class UnityEventBase
@@ -20,28 +19,12 @@ namespace UnityEngine.Events
     public partial class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => (_listeners ??= new List<Delegate>()).Add(call);
-        public void RemoveListener(UnityAction call) => _listeners?.Remove(call);
 
         public void Invoke()
         {
             foreach (Delegate listener in (_listeners ?? new List<Delegate>()).ToArray())
             {
                 ((UnityAction)listener)();
-            }
-        }
-    }
-
-    [Serializable]
-    public partial class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) => (_listeners ??= new List<Delegate>()).Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners?.Remove(call);
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (Delegate listener in (_listeners ?? new List<Delegate>()).ToArray())
-            {
-                ((UnityAction<T0>)listener)(arg0);
             }
         }
     }
@@ -70,15 +53,6 @@ namespace UnityEngine.EventSystems
 
     public partial class PointerEventData
     {
-        public enum InputButton
-        {
-            Left,
-            Right,
-            Middle
-        }
-
-        public InputButton button { get; set; }
-        public Vector2 position { get; set; }
     }
 
     public abstract partial class UIBehaviour : MonoBehaviour
@@ -91,12 +65,6 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public partial class Canvas : Behaviour
     {
-    }
-
-    public partial class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
     }
 }
 
@@ -149,11 +117,9 @@ namespace UnityEngine.UI
             set => m_OnClick = value;
         }
 
-        public bool interactable { get; set; } = true;
-
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (isActiveAndEnabled && interactable)
+            if (isActiveAndEnabled)
             {
                 m_OnClick.Invoke();
             }

@@ -5,97 +5,57 @@ using System.Text;
 
 namespace UnityEngine.Video
 {
-    public enum VideoSource
-    {
-        VideoClip,
-        Url
-    }
-
     public enum VideoRenderMode
     {
-        CameraFarPlane,
-        CameraNearPlane,
         RenderTexture,
-        MaterialOverride,
-        APIOnly
+        MaterialOverride
     }
 
     public enum VideoAspectRatio
     {
-        NoScaling,
-        FitVertically,
         FitHorizontally,
         FitInside,
-        FitOutside,
-        Stretch
+        FitOutside
     }
 
     public enum VideoAudioOutputMode
     {
-        None,
         AudioSource,
-        Direct,
-        APIOnly
+        Direct
     }
 
     public sealed partial class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
-        public delegate void ErrorEventHandler(VideoPlayer source, string message);
 
         private bool _preparing;
         private bool _playWhenPrepared;
-        private bool _startedPending;
         private bool _playOnEnablePending;
         private double _time;
         private double _length;
         private Texture _texture;
-        private string _url;
         private AudioSource _targetAudioSource;
 
         public event EventHandler prepareCompleted;
         public event EventHandler loopPointReached;
-        public event EventHandler started;
-        public event EventHandler seekCompleted;
-        public event ErrorEventHandler errorReceived;
 
-        public string url
-        {
-            get => _url;
-            set
-            {
-                _url = value;
-                source = VideoSource.Url;
-            }
-        }
-
-        public VideoSource source { get; set; }
+        public string url { get; set; }
         public bool isLooping { get; set; }
         public bool playOnAwake { get; set; } = true;
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
         public RenderTexture targetTexture { get; set; }
         public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitHorizontally;
         public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
-        public float playbackSpeed { get; set; } = 1f;
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
         public float frameRate => 30f;
         public double length => isPrepared ? _length : 0;
-        public ulong frameCount => isPrepared ? (ulong)Math.Round(_length * frameRate) : 0;
         public Texture texture => isPrepared ? (renderMode == VideoRenderMode.RenderTexture && targetTexture != null ? targetTexture : _texture) : null;
 
         public double time
         {
             get => _time;
-            set
-            {
-                _time = isPrepared ? Math.Clamp(value, 0, _length) : Math.Max(value, 0);
-                if (isPrepared)
-                {
-                    seekCompleted?.Invoke(this);
-                }
-            }
+            set => _time = isPrepared ? Math.Clamp(value, 0, _length) : Math.Max(value, 0);
         }
 
         public long frame
@@ -138,21 +98,15 @@ namespace UnityEngine.Video
             {
                 _playWhenPrepared = false;
             }
-            if (isPlaying)
-            {
-                isPlaying = false;
-                isPaused = true;
-            }
+            isPlaying = false;
         }
 
         public void Stop()
         {
             isPlaying = false;
-            isPaused = false;
             isPrepared = false;
             _preparing = false;
             _playWhenPrepared = false;
-            _startedPending = false;
             _time = 0;
             _texture = null;
         }
@@ -165,13 +119,11 @@ namespace UnityEngine.Video
                 _time = 0;
             }
             isPlaying = true;
-            isPaused = false;
-            _startedPending = true;
         }
 
         private string SourcePath()
         {
-            string path = source == VideoSource.Url ? url : null;
+            string path = url;
             if (path != null && path.StartsWith("file://"))
             {
                 path = new Uri(path).LocalPath;
@@ -190,9 +142,7 @@ namespace UnityEngine.Video
             if (!File.Exists(path))
             {
                 _playWhenPrepared = false;
-                string message = $"VideoPlayer cannot play url : {path}";
-                Debug.LogError(message);
-                errorReceived?.Invoke(this, message);
+                Debug.LogError($"VideoPlayer cannot play url : {path}");
                 return;
             }
             else
@@ -290,12 +240,7 @@ namespace UnityEngine.Video
             {
                 return;
             }
-            if (_startedPending)
-            {
-                _startedPending = false;
-                started?.Invoke(this);
-            }
-            _time += Time.unscaledDeltaTime * playbackSpeed;
+            _time += Time.unscaledDeltaTime;
             if (_time >= _length)
             {
                 if (isLooping)
