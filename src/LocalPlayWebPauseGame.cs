@@ -22,6 +22,7 @@ public class LocalPlayWebPauseGame : MonoBehaviour
 
     [SerializeField] private GameObject _ui;
     [SerializeField] private TMP_Text _playersText;
+    [SerializeField] private OptionsMenu _optionsMenu;
 
     private readonly List<IVideoPlayerWrapper> _videoPlayers = new List<IVideoPlayerWrapper>();
     private readonly List<IVideoPlayerWrapper> _pausedVideoPlayers = new List<IVideoPlayerWrapper>();
@@ -55,6 +56,11 @@ public class LocalPlayWebPauseGame : MonoBehaviour
         _pausedVideoPlayers.Remove(videoPlayer);
         _lastPlaybackTimes.Remove(videoPlayer);
         _playingVideoPlayers.Remove(videoPlayer);
+    }
+
+    public void OpenOptions()
+    {
+        _optionsMenu.Open(null);
     }
 
     public bool IsPaused()

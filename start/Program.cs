@@ -128,9 +128,10 @@ public static class Program
 
     private static void Call(string objectName, string methodName, string[] args)
     {
-        Component target = Object.FindObjectsOfType<Component>(true)
+        Component[] shown = Object.FindObjectsOfType<Component>(true).OrderBy(c => !c.gameObject.activeInHierarchy).ToArray();
+        Component target = shown
             .FirstOrDefault(c => c.GetType().Name == objectName && c.GetType().GetMethods(Flags).Any(m => m.Name == methodName))
-            ?? Object.FindObjectsOfType<MonoBehaviour>(true)
+            ?? shown.OfType<MonoBehaviour>()
             .FirstOrDefault(c => (c.name == objectName || Path(c.transform).EndsWith("/" + objectName)) && c.GetType().GetMethods(Flags).Any(m => m.Name == methodName));
         if (target == null)
         {

@@ -99,19 +99,7 @@ public static partial class Scenes
         BuildPersistent();
         var scene = new SceneBuilder(TITLE);
         AddPrefabs(scene);
-        OptionsMenu options = scene.Add<OptionsMenu>();
-        foreach (var (field, type) in new[]
-        {
-            ("_topLevelMenu", typeof(OptionsMenuTopLevel)), ("_gameplayMenu", typeof(OptionsMenuGameplay)),
-            ("_streamingMenu", typeof(OptionsMenuStreaming)), ("_audioMenu", typeof(OptionsMenuAudio)),
-            ("_videoMenu", typeof(OptionsMenuVideo)), ("_workshopMenu", typeof(OptionsMenuWorkshop)),
-            ("_clipPacksMenu", typeof(OptionsMenuSelectClipPacks)), ("_addNewClickPackMenu", typeof(OptionsMenuAddNewClipPack)),
-            ("_updateClipPackList", typeof(OptionsMenuUpdateClipPackList)), ("_updateClipPackMenu", typeof(OptionsMenuUpdateClipPack)),
-            ("_loadoutMenu", typeof(OptionsMenuLoadout)),
-        })
-        {
-            scene.Set(options, field, scene.Add(type, null, options.gameObject));
-        }
+        OptionsMenu options = AddOptions(scene, "OptionsMenu", null);
         var streaming = scene.Get<OptionsMenuStreaming>(options, "_streamingMenu");
         var twitchModal = scene.Add<TwitchIntegrationModal>("twitchIntegrationModal", streaming.gameObject);
         scene.Set(streaming, "_twitchIntegrationModal", twitchModal);
@@ -141,6 +129,24 @@ public static partial class Scenes
         scene.Set(menu, "_discordButton", MenuButton(scene, buttons, "Discord", menu.OpenDiscord));
         scene.Set(menu, "_quitButton", MenuButton(scene, buttons, "Quit", menu.Quit));
         scene.Finish();
+    }
+
+    private static OptionsMenu AddOptions(SceneBuilder scene, string name, GameObject parent)
+    {
+        OptionsMenu options = scene.Add<OptionsMenu>(name, parent);
+        foreach (var (field, type) in new[]
+        {
+            ("_topLevelMenu", typeof(OptionsMenuTopLevel)), ("_gameplayMenu", typeof(OptionsMenuGameplay)),
+            ("_streamingMenu", typeof(OptionsMenuStreaming)), ("_audioMenu", typeof(OptionsMenuAudio)),
+            ("_videoMenu", typeof(OptionsMenuVideo)), ("_workshopMenu", typeof(OptionsMenuWorkshop)),
+            ("_clipPacksMenu", typeof(OptionsMenuSelectClipPacks)), ("_addNewClickPackMenu", typeof(OptionsMenuAddNewClipPack)),
+            ("_updateClipPackList", typeof(OptionsMenuUpdateClipPackList)), ("_updateClipPackMenu", typeof(OptionsMenuUpdateClipPack)),
+            ("_loadoutMenu", typeof(OptionsMenuLoadout)),
+        })
+        {
+            scene.Set(options, field, scene.Add(type, null, options.gameObject));
+        }
+        return options;
     }
 
     private static GameObject MenuButton(SceneBuilder scene, MenuButtonGroup group, string name, UnityAction action)
@@ -174,6 +180,11 @@ public static partial class Scenes
         MenuButtonGroup cancel = scene.Add<MenuButtonGroup>("CancelOptions", nextGame.gameObject);
         scene.Set(nextGame, "_cancelButtonGroup", cancel.gameObject);
         MenuButton(scene, cancel, "Cancel", nextGame.CancelStartGameCountdown);
+        LocalPlayWebPauseGame pause = scene.Root.GetComponentInChildren<LocalPlayWebPauseGame>(true);
+        OptionsMenu pauseOptions = AddOptions(scene, "PauseOptionsMenu", null);
+        scene.Set(scene.Get<OptionsMenuTopLevel>(pauseOptions, "_topLevelMenu"), "_isPauseMenu", true);
+        scene.Set(pause, "_optionsMenu", pauseOptions);
+        pauseOptions.gameObject.SetActive(false);
     }
 
     // The older local-play mode: this app as the room's master (the TV) or as a phone that joined the master's room.

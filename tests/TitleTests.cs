@@ -123,14 +123,13 @@ public class TitleTests : StartTest
     public void PauseMenuCopyAnswersGatedMenusWithErrorSfx(string show, string menu)
     {
         Menu();
-        typeof(OptionsMenuTopLevel).GetField("_isPauseMenu", BindingFlags.Instance | BindingFlags.NonPublic)
-            .SetValue(Object.FindObjectOfType<OptionsMenuTopLevel>(true), true);
-        Type("call LocalPlayWebMenu OpenOptionsPanel", "wait 1", "call OptionsMenu " + show, "wait 1");
+        Type("call LocalPlayWebMenu OpenLoadout", "wait 2", "call OptionsMenuLoadout StartGame", "wait 3", "join ana", "wait 0.1",
+            "press 7", "wait 0.1", "call LocalPlayWebPauseGame OpenOptions", "wait 1", "call PauseOptionsMenu " + show, "wait 1");
 
         Assert.True(Logged("[audio] menuErrorClip"));
-        Assert.DoesNotContain(menu + "/", Program.Screen());
-        Type("call OptionsMenu ShowAudioMenu", "wait 1");
-        Assert.Contains("OptionsMenuAudio/", Program.Screen());
+        Assert.DoesNotContain("PauseOptionsMenu/" + menu + "/", Program.Screen());
+        Type("call PauseOptionsMenu ShowAudioMenu", "wait 1");
+        Assert.Contains("PauseOptionsMenu/OptionsMenuAudio/", Program.Screen());
     }
 
     [Fact]
