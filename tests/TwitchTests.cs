@@ -87,12 +87,17 @@ public class TwitchTests : StartTest
         PlayToVoting();
         Assert.Contains("TwitchVoteUi/ui/cards1/voteLabel: Vote 2", Program.Screen());
         int pick = Log.FindIndex(line => line.StartsWith("[twitch chat] Pick the next clip by entering 1, 2"));
-        string[] cards = Log.Skip(pick).Where(line => line.StartsWith("Video play")).Take(2).ToArray();
+        string[] cards = Log.Skip(pick).Where(IsClip).Take(2).ToArray();
 
         Type("chat viewer1 1", "chat viewer2 vote 2", "chat zed 2", "chat viewer2 1", "dub ana a", "dub ben b", "dub cy c", "wait 90");
 
         int round2 = Log.FindIndex(line => line == "Video play Round_2.mp4");
-        Assert.Equal(cards[1], Log.Skip(round2).First(line => line.StartsWith("Video play") && !line.Contains("Round_")));
+        Assert.Equal(cards[1], Log.Skip(round2).First(IsClip));
+    }
+
+    private static bool IsClip(string line)
+    {
+        return line.StartsWith("Video play") && !line.Contains("Round_") && !line.Contains("film-grain");
     }
 
     [Fact]
