@@ -14,12 +14,8 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        int dataArg = Array.IndexOf(args, "--data");
-        if (dataArg >= 0)
-        {
-            Application.persistentDataPath = args[dataArg + 1];
-            args = args.Where((_, i) => i != dataArg && i != dataArg + 1).ToArray();
-        }
+        Application.persistentDataPath = Option(ref args, "--data") ?? Application.persistentDataPath;
+        Scenes.BotToken = Option(ref args, "--bot-token") ?? Scenes.BotToken;
         Boot(args.Length > 0 ? args[0] : Scenes.TITLE);
 
         var commands = new BlockingCollection<string>();
@@ -51,6 +47,18 @@ public static class Program
             EngineLoop.Tick(Math.Min(elapsed, 0.1f));
         }
         return 0;
+    }
+
+    private static string Option(ref string[] args, string name)
+    {
+        int at = Array.IndexOf(args, name);
+        if (at < 0)
+        {
+            return null;
+        }
+        string value = args[at + 1];
+        args = args.Where((_, i) => i != at && i != at + 1).ToArray();
+        return value;
     }
 
     public static void Boot(string scene)

@@ -103,13 +103,8 @@ namespace UnityEngine
 
     public partial class Resources
     {
-        private static readonly Dictionary<string, Object> s_registered = new Dictionary<string, Object>();
-
-        public static void Register(string path, Object obj) => s_registered[path] = obj;
-
-        public static Object Load(string path) => s_registered.TryGetValue(path, out Object obj) && obj ? obj : null;
-
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
+        // The project ships no Resources folder, so nothing is found there.
+        public static T Load<T>(string path) where T : Object => null;
 
         public static Object GetBuiltinResource(Type type, string path)
         {
