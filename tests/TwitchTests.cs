@@ -86,7 +86,7 @@ public class TwitchTests : StartTest
         StartGame("twitchPicksNextClip");
         PlayToVoting();
         Assert.Contains("TwitchVoteUi/ui/cards1/voteLabel: Vote 2", Program.Screen());
-        int pick = Log.FindIndex(line => line.StartsWith("[twitch chat] Pick the next clip by entering 1, 2"));
+        int pick = Log.FindIndex(line => line.StartsWith("[twitch chat] Pick the next clip by entering"));
         string[] cards = Log.Skip(pick).Where(IsClip).Take(2).ToArray();
 
         Type("chat viewer1 1", "chat viewer2 vote 2", "chat zed 2", "chat viewer2 1", "dub ana a", "dub ben b", "dub cy c", "wait 90");
