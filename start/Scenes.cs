@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using TMPro;
 using TwitchChatConnect.Config;
 using UnityEngine;
@@ -105,11 +106,6 @@ public static partial class Scenes
         scene.Set(streaming, "_twitchIntegrationModal", twitchModal);
         scene.Set(twitchModal, "_errorText", scene.Add<TextMeshProUGUI>("errorText", twitchModal.gameObject));
         scene.Get<TMP_Text>(twitchModal, "_errorText").text = "Código de acceso no válido";
-        var terms = scene.Add<WorkshopTermsModal>("workshopTermsModal", scene.Get<OptionsMenuWorkshop>(options, "_workshopMenu").gameObject);
-        scene.Set(scene.Get<OptionsMenuWorkshop>(options, "_workshopMenu"), "_termsModal", terms);
-        scene.Wire(terms, 0);
-        MenuButton(scene, scene.Get<MenuButtonGroup>(terms, "_menuGroup"), "AcceptTerms", terms.AcceptTerms);
-        MenuButton(scene, scene.Get<MenuButtonGroup>(terms, "_menuGroup"), "Close", terms.CloseMenu);
         foreach (var (field, prefix) in new[] { ("_clipPacksMenu", "pack"), ("_updateClipPackList", "myPack") })
         {
             for (int i = 1; i < 9; i++)
@@ -144,9 +140,49 @@ public static partial class Scenes
             ("_loadoutMenu", typeof(OptionsMenuLoadout)),
         })
         {
-            scene.Set(options, field, scene.Add(type, null, options.gameObject));
+            var menu = (OptionsSubMenu)scene.Add(type, null, options.gameObject);
+            scene.Set(menu, "_menuGroup", menu.gameObject.AddComponent<MenuButtonGroup>());
+            scene.Set(options, field, menu);
+        }
+        OptionButtons(scene, scene.Get<OptionsSubMenu>(options, "_topLevelMenu"), ("_gameSettingsButton", options.ShowGameplayMenu),
+            ("_streamingSettingsButton", options.ShowStreamingMenu), ("_steamWorkshopButton", options.ShowWorkshopMenu),
+            ("_audioButton", options.ShowAudioMenu), ("_videoButton", options.ShowVideoMenu), ("_backButton", options.CloseSubMenu));
+        var loadout = scene.Get<OptionsMenuLoadout>(options, "_loadoutMenu");
+        OptionButtons(scene, loadout, ("startGameButton", loadout.StartGame), ("_selectClipPacksRect", options.ShowClipPackMenu),
+            ("_moreOptionsRect", options.ShowMoreOptionsFromLoadout), ("_backRect", options.CloseSubMenu));
+        var workshop = scene.Get<OptionsMenuWorkshop>(options, "_workshopMenu");
+        var terms = scene.Add<WorkshopTermsModal>("workshopTermsModal", workshop.gameObject);
+        scene.Set(workshop, "_termsModal", terms);
+        scene.Wire(terms, 0);
+        MenuButton(scene, scene.Get<MenuButtonGroup>(terms, "_menuGroup"), "AcceptTerms", terms.AcceptTerms);
+        MenuButton(scene, scene.Get<MenuButtonGroup>(terms, "_menuGroup"), "Close", terms.CloseMenu);
+        OptionButtons(scene, workshop, ("addClipPackButton", workshop.AddClipPackSelected), ("updateClipPackButton", workshop.UpdateClipPackSelected),
+            ("selectClipPacksButton", options.ShowClipPackMenu), ("viewSteamWorkshopButton", workshop.ViewSteamWorkshop));
+        foreach (string field in new[] { "_addNewClickPackMenu", "_updateClipPackMenu" })
+        {
+            var pack = scene.Get<OptionsMenuClipPackBase>(options, field);
+            OptionButtons(scene, pack, ("selectFolderButton", pack.OpenFileBrowser), ("uploadButton", pack.Upload), ("instructionsButton", pack.ViewInstructions));
         }
         return options;
+    }
+
+    // The sub-menus' buttons with the click events the scene gives them (the code holds some of them as RectTransforms).
+    private static void OptionButtons(SceneBuilder scene, OptionsSubMenu menu, params (string name, UnityAction action)[] buttons)
+    {
+        foreach (var (name, action) in buttons)
+        {
+            var button = (MenuButton)scene.Make(typeof(MenuButton), name, menu.gameObject, 1);
+            scene.Get<UnityEvent>(button, "_onClick").AddListener(action);
+            if (name.StartsWith("_"))
+            {
+                scene.Set(menu, name, SceneBuilder.FieldOf(menu.GetType(), name).FieldType == typeof(RectTransform) ? button.GetComponent<RectTransform>() : button);
+            }
+        }
+        scene.Wire(menu, 0);
+        foreach (MenuButton button in menu.GetComponentsInChildren<MenuButton>(true).Where(b => buttons.Any(x => x.name.TrimStart('_') == b.name)))
+        {
+            button.transform.SetAsLastSibling();
+        }
     }
 
     private static GameObject MenuButton(SceneBuilder scene, MenuButtonGroup group, string name, UnityAction action)

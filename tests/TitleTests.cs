@@ -76,6 +76,15 @@ public class TitleTests : StartTest
     }
 
     [Fact]
+    public void ControllerMovesThroughTheOptionsSubMenus()
+    {
+        Menu();
+        Type("press 5", "wait 0.1", "press 1", "wait 3", "press 1", "wait 2", "press 5", "press 3", "press 5", "press 0", "wait 2");
+
+        Assert.Contains("\"numberOfRounds\":6,\"enterDubTime\":75", Saved);
+    }
+
+    [Fact]
     public void StreamingOptionsAndModerationPassword()
     {
         Menu();
