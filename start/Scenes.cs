@@ -106,13 +106,6 @@ public static partial class Scenes
         scene.Set(streaming, "_twitchIntegrationModal", twitchModal);
         scene.Set(twitchModal, "_errorText", scene.Add<TextMeshProUGUI>("errorText", twitchModal.gameObject));
         scene.Get<TMP_Text>(twitchModal, "_errorText").text = "Código de acceso no válido";
-        foreach (var (field, prefix) in new[] { ("_clipPacksMenu", "pack"), ("_updateClipPackList", "myPack") })
-        {
-            for (int i = 1; i < 9; i++)
-            {
-                scene.Add<MenuButtonToggle>(prefix + i, scene.Get<OptionsSubMenu>(options, field).gameObject);
-            }
-        }
         scene.Add<LoadoutMenu>().gameObject.SetActive(false);
         LocalPlayWebMenu menu = scene.Add<LocalPlayWebMenu>();
         AddGame(scene);
@@ -158,6 +151,18 @@ public static partial class Scenes
         MenuButton(scene, scene.Get<MenuButtonGroup>(terms, "_menuGroup"), "Close", terms.CloseMenu);
         OptionButtons(scene, workshop, ("addClipPackButton", workshop.AddClipPackSelected), ("updateClipPackButton", workshop.UpdateClipPackSelected),
             ("selectClipPacksButton", options.ShowClipPackMenu), ("viewSteamWorkshopButton", workshop.ViewSteamWorkshop));
+        foreach (var (field, prefix) in new[] { ("_clipPacksMenu", "pack"), ("_updateClipPackList", "myPack") })
+        {
+            for (int i = 1; i < 9; i++)
+            {
+                scene.Add<MenuButtonToggle>(prefix + i, scene.Get<OptionsSubMenu>(options, field).gameObject);
+            }
+        }
+        var packs = scene.Get<OptionsMenuSelectClipPacks>(options, "_clipPacksMenu");
+        OptionButtons(scene, packs, ("_nextButton", packs.NextPage), ("_backButton", options.CloseSubMenu),
+            ("_noClipsBackButton", options.CloseSubMenu), ("_viewSteamWorkshopButton", workshop.ViewSteamWorkshop));
+        var myPacks = scene.Get<OptionsMenuUpdateClipPackList>(options, "_updateClipPackList");
+        OptionButtons(scene, myPacks, ("_nextButton", myPacks.NextPage), ("_backButton", options.CloseSubMenu), ("_noClipsBackButton", options.CloseSubMenu));
         foreach (string field in new[] { "_addNewClickPackMenu", "_updateClipPackMenu" })
         {
             var pack = scene.Get<OptionsMenuClipPackBase>(options, field);
@@ -166,7 +171,7 @@ public static partial class Scenes
         return options;
     }
 
-    // The sub-menus' buttons with the click events the scene gives them (the code holds some of them as RectTransforms).
+    // The sub-menus' buttons with the click events the scene gives them (the code holds some as RectTransforms or GameObjects).
     private static void OptionButtons(SceneBuilder scene, OptionsSubMenu menu, params (string name, UnityAction action)[] buttons)
     {
         foreach (var (name, action) in buttons)
@@ -175,7 +180,8 @@ public static partial class Scenes
             scene.Get<UnityEvent>(button, "_onClick").AddListener(action);
             if (name.StartsWith("_"))
             {
-                scene.Set(menu, name, SceneBuilder.FieldOf(menu.GetType(), name).FieldType == typeof(RectTransform) ? button.GetComponent<RectTransform>() : button);
+                Type type = SceneBuilder.FieldOf(menu.GetType(), name).FieldType;
+                scene.Set(menu, name, type == typeof(GameObject) ? button.gameObject : type == typeof(RectTransform) ? button.GetComponent<RectTransform>() : button);
             }
         }
         scene.Wire(menu, 0);
