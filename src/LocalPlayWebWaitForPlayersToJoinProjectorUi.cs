@@ -170,7 +170,10 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : MonoBehaviourPunCallb
 
     public void PlayerLeftRoom(Player player)
     {
-        RemovePlayer(player.GetInternalPlayerID());
+        if (_players.Contains(player) || _audience.Contains(player))
+        {
+            RemovePlayer(player.GetInternalPlayerID());
+        }
     }
 
     public bool KickedPlayer(string playerId)
@@ -226,7 +229,8 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : MonoBehaviourPunCallb
 
     private void Update()
     {
-        if (_hasConnected && _ui.activeSelf && InputDeviceManager.Input.GetButtonDown(START_BUTTON))
+        if (_hasConnected && _ui.activeSelf && !LocalPlayWebPauseGame.Instance.IsPaused()
+            && InputDeviceManager.Input.GetButtonDown(START_BUTTON))
         {
             BeginStartGameCountdown();
         }

@@ -39,8 +39,8 @@ public class VideoClipFinder
         List<string> candidates = _clips.Except(_recentlyUsed).ToList();
         if (candidates.Count == 0)
         {
-            _recentlyUsed.Clear();
-            candidates = _clips;
+            _recentlyUsed.RemoveRange(0, _recentlyUsed.Count - 1);
+            candidates = _clips.Count > 1 ? _clips.Except(_recentlyUsed).ToList() : _clips;
         }
 
         return candidates[Random.Range(0, candidates.Count)];

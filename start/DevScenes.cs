@@ -33,6 +33,7 @@ public static partial class Scenes
         if (name == "TestCreditsScene" || name == "TestRoundResultsScene")
         {
             AddPrefabs(scene);
+            AddPauseOptions(scene);
             scene.Root.GetComponentInChildren<RoundResultsUi>(true).gameObject.SetActive(true);
         }
         Component test = scene.Add(typeof(OptionsMenu).Assembly.GetType(name));

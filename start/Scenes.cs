@@ -100,7 +100,9 @@ public static partial class Scenes
         BuildPersistent();
         var scene = new SceneBuilder(TITLE);
         AddPrefabs(scene);
-        OptionsMenu options = AddOptions(scene, "OptionsMenu", null);
+        LocalPlayWebMenu menu = scene.Add<LocalPlayWebMenu>();
+        OptionsMenu options = AddOptions(scene, "OptionsMenu", menu.gameObject);
+        options.gameObject.SetActive(false);
         var streaming = scene.Get<OptionsMenuStreaming>(options, "_streamingMenu");
         var twitchModal = scene.Add<TwitchIntegrationModal>("twitchIntegrationModal", streaming.gameObject);
         scene.Set(streaming, "_twitchIntegrationModal", twitchModal);
@@ -120,7 +122,6 @@ public static partial class Scenes
         MenuButton(scene, moderationButtons, "Website", moderation.OpenWebsite);
         MenuButton(scene, moderationButtons, "Close", moderation.CloseMenu);
         scene.Add<LoadoutMenu>().gameObject.SetActive(false);
-        LocalPlayWebMenu menu = scene.Add<LocalPlayWebMenu>();
         AddGame(scene);
         MenuButtonGroup buttons = scene.Add<MenuButtonGroup>("MenuOptions", menu.gameObject);
         scene.Set(buttons, "_horizontal", true);
@@ -225,7 +226,9 @@ public static partial class Scenes
     private static void AddGame(SceneBuilder scene)
     {
         LocalPlayWebGameManager manager = scene.Add<LocalPlayWebGameManager>();
-        LocalPlayWebNextGameUi nextGame = scene.Add<LocalPlayWebNextGameUi>(null, manager.gameObject);
+        var main = (GameObject)scene.Make(typeof(GameObject), "_mainUi", manager.gameObject, 0);
+        scene.Set(manager, "_mainUi", main);
+        LocalPlayWebNextGameUi nextGame = scene.Add<LocalPlayWebNextGameUi>(null, main);
         MenuButtonGroup nextButtons = scene.Add<MenuButtonGroup>("NextGameOptions", nextGame.gameObject);
         scene.Set(nextButtons, "_horizontal", true);
         scene.Set(nextGame, "_nextGameButtons", nextButtons);
@@ -235,6 +238,12 @@ public static partial class Scenes
         MenuButtonGroup cancel = scene.Add<MenuButtonGroup>("CancelOptions", nextGame.gameObject);
         scene.Set(nextGame, "_cancelButtonGroup", cancel.gameObject);
         MenuButton(scene, cancel, "Cancel", nextGame.CancelStartGameCountdown);
+        AddPauseOptions(scene);
+    }
+
+    // The pause screen's copy of the options menu, hidden until the pause menu opens it.
+    private static void AddPauseOptions(SceneBuilder scene)
+    {
         LocalPlayWebPauseGame pause = scene.Root.GetComponentInChildren<LocalPlayWebPauseGame>(true);
         OptionsMenu pauseOptions = AddOptions(scene, "PauseOptionsMenu", null);
         scene.Set(scene.Get<OptionsMenuTopLevel>(pauseOptions, "_topLevelMenu"), "_isPauseMenu", true);

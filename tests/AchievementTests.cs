@@ -9,7 +9,8 @@ public class AchievementTests : StartTest
 {
     private static readonly string[] Lobby =
     {
-        "wait 9", "call LocalPlayWebMenu OpenLoadout", "wait 2", "call roundLength Previous", "call roundLength Previous",
+        "wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1",
+        "call LocalPlayWebMenu OpenLoadout", "wait 2", "call roundLength Previous", "call roundLength Previous",
         "call OptionsMenuLoadout StartGame", "wait 3", "join ana", "join ben", "join cy", "wait 1", "press 1", "wait 8", "skip ana",
     };
 

@@ -32,6 +32,7 @@ public class DevScenesTests : StartTest
             at = lines.FindIndex(at + 1, l => l.Contains(line));
             Assert.True(at >= 0, $"{scene}: no \"{line}\" in order");
         }
+        Assert.DoesNotContain("optionsmenu/", Program.Screen().ToLowerInvariant());
     }
 
     [Fact]

@@ -7,11 +7,14 @@ public class LobbyTests : StartTest
 {
     private const byte AUDIENCE_NOT_ENABLED = 10, ALREADY_JOINED = 15, SERVER_STARTED = 19, SERVER_CANCELLED = 20;
 
-    private void OpenLobby(params string[] options)
+    private void OpenLobby(params string[] streamingOptions)
     {
         Boot();
-        Type("wait 9");
-        Type(options);
+        Type("wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1");
+        if (streamingOptions.Length > 0)
+        {
+            SetOptions("ShowStreamingMenu", streamingOptions);
+        }
         Type("call LocalPlayWebMenu OpenLoadout", "wait 2", "call OptionsMenuLoadout StartGame", "wait 3");
     }
 
@@ -44,11 +47,14 @@ public class LobbyTests : StartTest
     {
         OpenLobby();
         Join("ana", "ben", "cy", "ana2 player_id=ana");
+        Type("leave ana2", "wait 0.1");
 
         Assert.Contains("namesText: ana\nben\ncy", Program.Screen());
         Assert.Equal(5, PhotonStandIn.SentEvents.Single(e => e.Code == ALREADY_JOINED).Content);
 
-        Type("press 1", "wait 4");
+        Type("press 7", "wait 0.1", "press 1", "wait 1");
+        Assert.False(Sent(SERVER_STARTED));
+        Type("press 7", "wait 0.1", "press 1", "wait 4");
         Assert.True(Logged("Playing the intro video"));
         Assert.Equal(new[] { "ana", "ben", "cy" }, (string[])PhotonNetwork.CurrentRoom.CustomProperties["player_ids"]);
     }

@@ -168,5 +168,7 @@ public class RoundTests : StartTest
         }
 
         Assert.Equal(4, PlayedClips().Distinct().Count());
+        VideoClipFinder finder = LocalPlayWebGameManager.Instance.GetVideoClipFinder();
+        Assert.DoesNotContain(PlayedClips().Last(), Enumerable.Range(0, 20).Select(_ => finder.GetClip()).ToList());
     }
 }

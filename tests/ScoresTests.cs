@@ -11,7 +11,10 @@ public class ScoresTests : StartTest
     {
         Boot();
         Type("wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1");
-        Type(options);
+        if (options.Length > 0)
+        {
+            SetOptions("ShowGameplayMenu", options);
+        }
         Type("call LocalPlayWebMenu OpenLoadout", "wait 2", "call roundLength Previous", "call roundLength Previous",
             "call OptionsMenuLoadout StartGame", "wait 3", "join ana", "join ben", "join cy", "wait 1", "press 1", "wait 8", "skip ana");
         WaitFor("Write your dub!");
@@ -140,6 +143,11 @@ public class ScoresTests : StartTest
         Assert.Contains(PhotonStandIn.SentEvents, e => e.Code == DisconnectGameOver);
         Assert.False(PhotonNetwork.IsConnected);
         Assert.Contains("MenuOptions/Play/Label: Play", Program.Screen());
+        Assert.DoesNotContain("NextGameOptions", Program.Screen());
+
+        Type("press 1", "wait 2");
+        Assert.Contains("OptionsMenuLoadout/roundLength/valueText: 3", Program.Screen());
+        Assert.False(Logged("Exception"));
     }
 
     [Fact]

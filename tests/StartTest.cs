@@ -36,6 +36,14 @@ public abstract class StartTest : IDisposable
         }
     }
 
+    // Changes options on the title as a user does: opens the options panel and the sub-menu, runs the commands there, leaves both.
+    protected void SetOptions(string subMenu, params string[] commands)
+    {
+        Type("call LocalPlayWebMenu OpenOptionsPanel", "wait 3", "call OptionsMenu " + subMenu, "wait 2");
+        Type(commands);
+        Type("press 0", "wait 2", "press 0", "wait 3");
+    }
+
     protected bool Logged(string text)
     {
         return Log.Exists(line => line.Contains(text));

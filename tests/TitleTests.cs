@@ -25,7 +25,8 @@ public class TitleTests : StartTest
     public void TitleStartsWithIntroVoiceOverMenuAndFirstRunPages()
     {
         Boot();
-        Type("wait 9");
+        Type("press 1", "wait 9");
+        Assert.False(Logged("Exception"));
         Assert.True(Logged("Video play title.mp4"));
         Assert.True(Logged("[audio] introClip"));
         Assert.Contains("MenuOptions/Play/Label: Play", Program.Screen());
@@ -123,6 +124,9 @@ public class TitleTests : StartTest
 
         Assert.True(Logged("[photon] connecting"));
         Assert.Contains("\"numberOfRounds\":6,\"enterDubTime\":45,\"voteTime\":45", Saved);
+        Type("wait 3", "join ana", "join ben", "join cy", "wait 1", "press 0", "wait 1", "press 1", "wait 1");
+        Assert.DoesNotContain("OptionsMenuLoadout", Program.Screen());
+        Assert.False(Logged("Error: Coroutine"));
     }
 
     [Theory]
