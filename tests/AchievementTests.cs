@@ -9,7 +9,6 @@ public class AchievementTests : StartTest
 {
     private static readonly string[] Lobby =
     {
-        "wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1",
         "call LocalPlayWebMenu OpenLoadout", "wait 2", "call roundLength Previous", "call roundLength Previous",
         "call OptionsMenuLoadout StartGame", "wait 3", "join ana", "join ben", "join cy", "wait 1", "press 1", "wait 8", "skip ana",
     };
@@ -31,6 +30,7 @@ public class AchievementTests : StartTest
 
     private void StartDubTime()
     {
+        Title();
         Type(Lobby);
         for (int i = 0; i < 300 && !Logged("[audio] enterDubClip"); i++)
         {
@@ -50,7 +50,6 @@ public class AchievementTests : StartTest
     [Fact]
     public void GameUnlocksAchievementsInSteamStoreOnce()
     {
-        Boot();
         StartDubTime();
         Type("dub ana Who goes there", "dub cy Nobody at all", "wait 58.5", "dub ben Open the door");
         Type(Votes);
@@ -74,7 +73,6 @@ public class AchievementTests : StartTest
     [InlineData(20, null)]
     public void DubTimeDecidesQuickOrLastSecond(float delay, Achievement? expected)
     {
-        Boot();
         StartDubTime();
         Type($"wait {delay}", "dub ana Hello");
 

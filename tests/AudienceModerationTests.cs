@@ -13,9 +13,8 @@ public class AudienceModerationTests : StartTest
     // Switches streaming options from the menus (the moderation modal shows the password), then hosts a game.
     private void Host(params string[] toggles)
     {
-        Boot();
-        Type("wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1",
-            "call LocalPlayWebMenu OpenOptionsPanel", "wait 3", "call OptionsMenu ShowStreamingMenu", "wait 2");
+        Title();
+        Type("call LocalPlayWebMenu OpenOptionsPanel", "wait 3", "call OptionsMenu ShowStreamingMenu", "wait 2");
         foreach (string toggle in toggles)
         {
             Type("call " + toggle + " Confirm", "wait 1");

@@ -9,12 +9,7 @@ public class LobbyTests : StartTest
 
     private void OpenLobby(params string[] streamingOptions)
     {
-        Boot();
-        Type("wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1");
-        if (streamingOptions.Length > 0)
-        {
-            SetOptions("ShowStreamingMenu", streamingOptions);
-        }
+        Title("ShowStreamingMenu", streamingOptions);
         Type("call LocalPlayWebMenu OpenLoadout", "wait 2", "call OptionsMenuLoadout StartGame", "wait 3");
     }
 

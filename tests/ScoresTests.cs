@@ -9,12 +9,7 @@ public class ScoresTests : StartTest
 
     private void StartThreeRounds(params string[] options)
     {
-        Boot();
-        Type("wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1");
-        if (options.Length > 0)
-        {
-            SetOptions("ShowGameplayMenu", options);
-        }
+        Title("ShowGameplayMenu", options);
         Type("call LocalPlayWebMenu OpenLoadout", "wait 2", "call roundLength Previous", "call roundLength Previous",
             "call OptionsMenuLoadout StartGame", "wait 3", "join ana", "join ben", "join cy", "wait 1", "press 1", "wait 8", "skip ana");
         WaitFor("Write your dub!");
@@ -39,6 +34,14 @@ public class ScoresTests : StartTest
     {
         WaitFor("Write your dub!");
         Round(round, votes);
+    }
+
+    private void PlayThreeRounds()
+    {
+        StartThreeRounds();
+        Round(1, "vote ana 1", "vote ben 1", "vote cy 1");
+        NextRound(2, "vote ana 1", "vote ben 1", "vote cy 1");
+        NextRound(3, "vote ana 1", "vote ben 1", "vote cy 1");
     }
 
     [Fact]
@@ -135,10 +138,7 @@ public class ScoresTests : StartTest
     [Fact]
     public void QuitFromTheNextGamePanelReturnsToTheMenu()
     {
-        StartThreeRounds();
-        Round(1, "vote ana 1", "vote ben 1", "vote cy 1");
-        NextRound(2, "vote ana 1", "vote ben 1", "vote cy 1");
-        NextRound(3, "vote ana 1", "vote ben 1", "vote cy 1");
+        PlayThreeRounds();
         Type("wait 40", "press 5", "press 5", "press 1", "wait 5");
         Assert.Contains(PhotonStandIn.SentEvents, e => e.Code == DisconnectGameOver);
         Assert.False(PhotonNetwork.IsConnected);
@@ -153,10 +153,7 @@ public class ScoresTests : StartTest
     [Fact]
     public void NewPlayersFromTheNextGamePanelOpenANewRoom()
     {
-        StartThreeRounds();
-        Round(1, "vote ana 1", "vote ben 1", "vote cy 1");
-        NextRound(2, "vote ana 1", "vote ben 1", "vote cy 1");
-        NextRound(3, "vote ana 1", "vote ben 1", "vote cy 1");
+        PlayThreeRounds();
         Type("wait 40", "press 5", "press 1", "wait 5");
         Assert.Equal(2, Log.Count(line => line.Contains("created room")));
         Assert.Contains("Waiting for players...", Program.Screen());

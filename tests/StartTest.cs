@@ -36,12 +36,18 @@ public abstract class StartTest : IDisposable
         }
     }
 
-    // Changes options on the title as a user does: opens the options panel and the sub-menu, runs the commands there, leaves both.
-    protected void SetOptions(string subMenu, params string[] commands)
+    // Starts the title on a first run and steps through the what's-new pages; options, when given, are changed in that
+    // sub-menu of the options panel as a user does.
+    protected void Title(string subMenu = null, params string[] options)
     {
-        Type("call LocalPlayWebMenu OpenOptionsPanel", "wait 3", "call OptionsMenu " + subMenu, "wait 2");
-        Type(commands);
-        Type("press 0", "wait 2", "press 0", "wait 3");
+        Boot();
+        Type("wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1");
+        if (options.Length > 0)
+        {
+            Type("call LocalPlayWebMenu OpenOptionsPanel", "wait 3", "call OptionsMenu " + subMenu, "wait 2");
+            Type(options);
+            Type("press 0", "wait 2", "press 0", "wait 3");
+        }
     }
 
     protected bool Logged(string text)

@@ -8,12 +8,6 @@ public class TitleTests : StartTest
 {
     private string Saved => File.ReadAllText(Path.Combine(Application.persistentDataPath, "savedata.json"));
 
-    private void Menu()
-    {
-        Boot();
-        Type("wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1");
-    }
-
     private void Restart()
     {
         EngineLoop.Reset();
@@ -49,7 +43,7 @@ public class TitleTests : StartTest
     [Fact]
     public void OptionsReachSettingsAndMixerAndComeBackAfterRestart()
     {
-        Menu();
+        Title();
         Type("call LocalPlayWebMenu OpenOptionsPanel", "wait 1", "call OptionsMenu ShowAudioMenu", "wait 1",
             "call musicVolume Next", "call dubVolume Previous", "call useNativeTts Confirm", "call OptionsMenu CloseSubMenu", "wait 1",
             "call OptionsMenu ShowVideoMenu", "wait 1", "call showSubtitlesToggle Confirm", "call resolutionMenuOption Previous",
@@ -79,7 +73,7 @@ public class TitleTests : StartTest
     [Fact]
     public void ControllerMovesThroughTheOptionsSubMenus()
     {
-        Menu();
+        Title();
         Type("press 5", "wait 0.1", "press 1", "wait 3", "press 1", "wait 2", "press 5", "press 3", "press 5", "press 0", "wait 2");
 
         Assert.Contains("\"numberOfRounds\":6,\"enterDubTime\":75", Saved);
@@ -88,7 +82,7 @@ public class TitleTests : StartTest
     [Fact]
     public void StreamingOptionsAndModerationPassword()
     {
-        Menu();
+        Title();
         Type("call LocalPlayWebMenu OpenOptionsPanel", "wait 1", "call OptionsMenu ShowStreamingMenu", "wait 1",
             "call startFromAppOnlyToggle Confirm", "call hideRoomCodeToggle Confirm", "call kickInactiveAudience Confirm",
             "call allowAudience Confirm", "call requireTwitchLogin Confirm", "call moderation Confirm", "wait 1");
@@ -114,7 +108,7 @@ public class TitleTests : StartTest
     [Fact]
     public void LoadoutChangesRoundsAndStartsGame()
     {
-        Menu();
+        Title();
         Type("call LocalPlayWebMenu OpenLoadout", "wait 1");
         Assert.Contains("OptionsMenuLoadout/roundLength/valueText: 5", Program.Screen());
         Type("call OptionsMenuLoadout/roundLength Next", "call OptionsMenuLoadout/dubInputTime Previous", "call OptionsMenuLoadout/voteTime Next",
@@ -135,7 +129,7 @@ public class TitleTests : StartTest
     [InlineData("ShowWorkshopMenu", "OptionsMenuWorkshop")]
     public void PauseMenuCopyAnswersGatedMenusWithErrorSfx(string show, string menu)
     {
-        Menu();
+        Title();
         Type("call LocalPlayWebMenu OpenLoadout", "wait 2", "call OptionsMenuLoadout StartGame", "wait 3", "join ana", "wait 0.1",
             "press 7", "wait 0.1", "call LocalPlayWebPauseGame OpenOptions", "wait 1", "call PauseOptionsMenu " + show, "wait 1");
 
@@ -148,7 +142,7 @@ public class TitleTests : StartTest
     [Fact]
     public void VolumeStaysWithinItsRangeAtTheEnds()
     {
-        Menu();
+        Title();
         Type("call LocalPlayWebMenu OpenOptionsPanel", "wait 1", "call OptionsMenu ShowAudioMenu", "wait 1");
         Log.Clear();
         Type("call masterVolume Next", "wait 0.1");
@@ -172,7 +166,7 @@ public class TitleTests : StartTest
     [Fact]
     public void PagesShowOnlyOnTheFirstRun()
     {
-        Menu();
+        Title();
         Restart();
 
         Assert.DoesNotContain("[image", Program.Screen());

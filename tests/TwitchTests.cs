@@ -9,8 +9,8 @@ public class TwitchTests : StartTest
 
     private void OpenTwitchModal()
     {
-        Boot();
-        Type("wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1", "call LocalPlayWebMenu OpenOptionsPanel", "wait 3",
+        Title();
+        Type("call LocalPlayWebMenu OpenOptionsPanel", "wait 3",
             "call OptionsMenu ShowStreamingMenu", "wait 2", "call twitchAudienceIntegration Confirm", "wait 1");
     }
 

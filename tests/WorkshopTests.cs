@@ -36,8 +36,8 @@ public class WorkshopTests : StartTest
 
     private void OpenOptions(params string[] then)
     {
-        Boot();
-        Type("wait 9", "press 1", "wait 1", "press 1", "wait 1", "press 1", "wait 1", "call LocalPlayWebMenu OpenOptionsPanel", "wait 2");
+        Title();
+        Type("call LocalPlayWebMenu OpenOptionsPanel", "wait 2");
         Type(then);
     }
 
