@@ -45,6 +45,7 @@ public class PunTest : MonoBehaviourPunCallbacks
     {
         if (PhotonNetwork.InRoom)
         {
+            _isConnecting = true;
             PhotonNetwork.LeaveRoom();
             return;
         }

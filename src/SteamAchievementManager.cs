@@ -1,8 +1,8 @@
 /*
  * Backend that mirrors the player's Steam stats and achievements in local dictionaries. Stats are
  * requested every frame until Steam accepts the request. The received callback fills the caches,
- * and only after that do unlocks and stat writes go through. An unlock sets a flag that Update
- * uses to retry storing stats each frame until the store succeeds.
+ * and only after that do unlocks and stat writes go through. An unlock or a stat write sets a flag
+ * that Update uses to retry storing stats each frame until the store succeeds.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -148,6 +148,8 @@ public class SteamAchievementManager : MonoBehaviour, IAchievementManager
         if (value < _statValueMap[stat]) return;
 
         SteamUserStats.SetStat(stat.ToString(), value);
+        _statValueMap[stat] = value;
+        _needToStoreStats = true;
     }
 
     public bool IsAchievementUnlocked(Achievement achievement)

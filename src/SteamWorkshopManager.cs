@@ -308,7 +308,7 @@ public class SteamWorkshopManager : MonoBehaviour
             return;
         }
 
-        _workshopItemFolderMap.Add(fileId.m_PublishedFileId.ToString(), folder);
+        _workshopItemFolderMap[fileId.m_PublishedFileId.ToString()] = folder;
         
         // Here we should find all files in the path with .mp4 extension and add them to the list of valid clips
         // We should also find the .srt files and make sure they have a matching .mp4 before adding them
@@ -330,7 +330,8 @@ public class SteamWorkshopManager : MonoBehaviour
             if (!_workshopVideoLookup.ContainsKey(workshopId))
                 _workshopVideoLookup.Add(workshopId, new List<string>());
             
-            _workshopVideoLookup[workshopId].Add(code);
+            if (!_workshopVideoLookup[workshopId].Contains(code))
+                _workshopVideoLookup[workshopId].Add(code);
 
             if (thumbs.Contains(mp4.Replace(".mp4", ".jpg")))
             {
@@ -475,10 +476,13 @@ public class SteamWorkshopManager : MonoBehaviour
             if (string.IsNullOrWhiteSpace(details.m_rgchTitle))
                 continue;
             
+            _installedWorkshopItems.RemoveAll(x => x.m_nPublishedFileId.m_PublishedFileId == details.m_nPublishedFileId.m_PublishedFileId);
             _installedWorkshopItems.Add(details);
 
             _workshopItemLookup[details.m_nPublishedFileId.ToString()] = details;
         }
+
+        SteamUGC.ReleaseQueryUGCRequest(result.m_handle);
     }
     
     private void OnGetUserCreatedItemsResult(SteamUGCQueryCompleted_t result, bool bIOFailure)
@@ -500,6 +504,8 @@ public class SteamWorkshopManager : MonoBehaviour
                 title = details.m_rgchTitle
             });
         }
+
+        SteamUGC.ReleaseQueryUGCRequest(result.m_handle);
         
         if(result.m_unNumResultsReturned > 0)
             LoadItemsCreatedByUser(_getUserItemsPage + 1);

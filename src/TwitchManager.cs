@@ -89,6 +89,8 @@ public class TwitchManager : Singleton<TwitchManager>
     private void TwitchChatConnected()
     {
         Debug.Log("Conectado al chat de Twitch");
+        TwitchChatClient.instance.onChatMessageReceived -= MessageReceived;
+        TwitchChatClient.instance.onChatCommandReceived -= CommandReceived;
         TwitchChatClient.instance.onChatMessageReceived += MessageReceived;
         TwitchChatClient.instance.onChatCommandReceived += CommandReceived;
         if (_disconnectedSendMessage != null)
@@ -124,7 +126,7 @@ public class TwitchManager : Singleton<TwitchManager>
     {
         Debug.Log("Comprobando token actualizado");
         _checkedS3Token = true;
-        var webRequest = UnityWebRequest.Get("https://twitch-access.example/bot-access-token.txt");
+        using var webRequest = UnityWebRequest.Get("https://twitch-access.example/bot-access-token.txt");
         yield return webRequest.SendWebRequest();
 
         if (webRequest.result != UnityWebRequest.Result.Success)
@@ -136,7 +138,7 @@ public class TwitchManager : Singleton<TwitchManager>
         var result = webRequest.downloadHandler.text;
         if (!string.IsNullOrWhiteSpace(result))
         {
-            _userToken = result;
+            _userToken = result.Trim();
             SaveDataManager.Instance.GetSaveData().twitchChatAccessToken = _userToken;
             SaveDataManager.Instance.Save();
             ConnectToChannelInternal();
@@ -207,7 +209,10 @@ public class TwitchManager : Singleton<TwitchManager>
             try
             {
                 wasSent = TwitchChatClient.instance.SendChatMessage(message);
-                yield break;
+                if (wasSent)
+                {
+                    yield break;
+                }
             }
             catch (Exception e)
             {
@@ -269,7 +274,7 @@ public class TwitchManager : Singleton<TwitchManager>
         var headers = new Hashtable();
         headers.Add("Authorization", $"Bearer {token.ToLower()}");
         headers.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");
-        var www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
+        using var www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
         yield return www;
 
         if (www.error != null)
@@ -295,7 +300,7 @@ public class TwitchManager : Singleton<TwitchManager>
         var headers = new Hashtable();
         headers.Add("Authorization", $"Bearer {_initTwitchConnectData.TwitchConnectConfig.UserToken}");
         headers.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");
-        var www = new WWW($"https://api.twitch.tv/helix/users/?login={channelName}", null, headers);
+        using var www = new WWW($"https://api.twitch.tv/helix/users/?login={channelName}", null, headers);
         yield return www;
 
         if (www.error != null)
@@ -309,7 +314,7 @@ public class TwitchManager : Singleton<TwitchManager>
             from_id = "YOUR_TWITCH_BOT_USER_ID"
         };
 
-        var follow = new UnityWebRequest("https://api.twitch.tv/helix/users/follows", "POST");
+        using var follow = new UnityWebRequest("https://api.twitch.tv/helix/users/follows", "POST");
         var jsonPayload = System.Text.Encoding.UTF8.GetBytes(JsonUtility.ToJson(followReq));
         follow.uploadHandler = new UploadHandlerRaw(jsonPayload);
         follow.downloadHandler = new DownloadHandlerBuffer();

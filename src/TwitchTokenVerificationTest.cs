@@ -28,7 +28,7 @@ public class TwitchTokenVerificationTest : MonoBehaviour
     private IEnumerator PullTwitchTokenFromS3()
     {
         Debug.Log("Checking for updated token");
-        var webRequest = UnityWebRequest.Get("https://twitch-access.example/bot-access-token.txt");
+        using var webRequest = UnityWebRequest.Get("https://twitch-access.example/bot-access-token.txt");
         yield return webRequest.SendWebRequest();
 
         if (webRequest.result != UnityWebRequest.Result.Success)
@@ -41,7 +41,7 @@ public class TwitchTokenVerificationTest : MonoBehaviour
         if (!string.IsNullOrWhiteSpace(result))
         {
             Debug.Log("Got S3 Token");
-            var config = new TwitchConnectConfig(_initTwitchConnectData.TwitchConnectConfig.Username, "oauth:" + result, "samplechannel");
+            var config = new TwitchConnectConfig(_initTwitchConnectData.TwitchConnectConfig.Username, "oauth:" + result.Trim(), "samplechannel");
             TwitchChatClient.instance.Init(config, S3TokenConnected, S3TokenError);
         }
     }

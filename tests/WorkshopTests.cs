@@ -128,8 +128,13 @@ public class WorkshopTests : StartTest
     public void TurningEveryPackOffKeepsTheGameClips()
     {
         Type($"subscribe {Pack("theirs")} Their Pack");
-        OpenOptions("call OptionsMenu ShowClipPackMenu", "wait 1", "call pack1 Confirm", "call pack2 Confirm");
+        Title();
+        // Steam downloads the installed pack again, as after its author updates it.
+        Steamworks.SteamUGC.DownloadItem(new Steamworks.PublishedFileId_t(3000000001), true);
+        Type("wait 1", "call LocalPlayWebMenu OpenOptionsPanel", "wait 2", "call OptionsMenu ShowClipPackMenu", "wait 1", "call pack1 Confirm", "call pack2 Confirm");
 
+        Assert.False(Logged("Exception"));
+        Assert.DoesNotContain("pack3/", Program.Screen());
         Assert.Contains("pack1/valueText: ON", Program.Screen());
         Assert.Contains("pack2/valueText: OFF", Program.Screen());
     }

@@ -198,6 +198,11 @@ namespace Steamworks
             return true;
         }
 
+        public static bool ReleaseQueryUGCRequest(UGCQueryHandle_t handle)
+        {
+            return s_queries.Remove(handle.m_UGCQueryHandle);
+        }
+
         private static UGCQueryHandle_t NewQuery(IEnumerable<SteamStandIn.Item> items)
         {
             var handle = s_nextHandle++;
