@@ -90,7 +90,7 @@ public class AchievementPopup : Singleton<AchievementPopup>
             {
                 // A one-second gap separates consecutive popups; it is skipped after the last one,
                 // so _displaying clears straight away.
-                yield return Yielders.Get(1f);
+                yield return Yielders.GetRealtime(1f);
             }
         }
 

@@ -189,6 +189,7 @@ public class AlertUi : MonoBehaviour
         _alertText.text = GetBodyMessage(type);
         UpdateDisplayedButtonGroup(type);
 
+        StopAllCoroutines();
         StartCoroutine(OpenRoutine());
 
         CheckNeedPause();

@@ -983,7 +983,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
         System.Collections.Hashtable headers = new System.Collections.Hashtable();
         headers.Add("Authorization", "Bearer "+accessToken);
         headers.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");
-        WWW www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
+        using WWW www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
         yield return www;
 
         if (www.error != null)

@@ -16,6 +16,7 @@ public class RoomCodeLabel : MonoBehaviour, IPointerClickHandler
 
     private string _hiddenLabel = "";
     private string _visibleLabel = "";
+    private string _labelPrefix = "";
 
     public static void Reset()
     {
@@ -32,6 +33,7 @@ public class RoomCodeLabel : MonoBehaviour, IPointerClickHandler
         if (_code == null)
         {
             _code = GetComponent<TMP_Text>();
+            _labelPrefix = "Cod. Sala: ";
             _hiddenLabel = $"Cod. Sala: {_hiddenLabel}";
             _visibleLabel = $"Cod. Sala: {_visibleLabel}";
         }
@@ -62,9 +64,14 @@ public class RoomCodeLabel : MonoBehaviour, IPointerClickHandler
 
     private void OnEnable()
     {
+        if (_code == null)
+        {
+            return;
+        }
+
         _visibleLabel = PhotonNetwork.CurrentRoom != null
-            ? $"{PhotonNetwork.CurrentRoom.Name}"
-            : "";
+            ? $"{_labelPrefix}{PhotonNetwork.CurrentRoom.Name}"
+            : _labelPrefix;
         UpdateDisplay();
     }
 

@@ -92,6 +92,7 @@ public class RoundCards : MonoBehaviour
 
     public void DisposeVideoPlayer()
     {
+        StopAllCoroutines();
         _videoPlaybackTarget.SetAlpha(0f);
 
         if (_videoPlayer == null)

@@ -113,6 +113,7 @@ public class SinglePlaybackTest : MonoBehaviour
         {
             _staticAudioSource.time = 1;
             _staticAudioSource.volume = maxStaticVolume;
+            _staticAudioSource.Play();
             _videoAudioSource.volume = 0f;
         }
         else
@@ -125,6 +126,7 @@ public class SinglePlaybackTest : MonoBehaviour
             _staticAudioSource.time = 1;
             _staticAudioSource.volume = (maxStaticVolume / 2f);
             _staticAudioSource.volume = maxStaticVolume;
+            _staticAudioSource.Play();
             _videoAudioSource.volume = 0f;
         }
 

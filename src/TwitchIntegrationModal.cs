@@ -67,6 +67,7 @@ public class TwitchIntegrationModal : MonoBehaviour
         if (_originalConnectedChannel != null)
         {
             SaveDataManager.Instance.GetGameSettings().twitchIntegrationChannel = _originalConnectedChannel;
+            SaveDataManager.Instance.GetGameSettings().useTwitchIntegration = true;
         }
         
         enabled = false;

@@ -3,7 +3,7 @@ using Crosstales.RTVoice;
 using Crosstales.RTVoice.Model.Enum;
 using UnityEngine;
 
-// Speech from the machine's own voice (RTVoice's Speaker); it speaks aloud and makes no audio clips.
+// Speech from the machine's own voice (RTVoice's Speaker): it speaks aloud and makes audio clips.
 public class WtdNativeTtsManager : MonoBehaviour
 {
     public bool IsSpeaking()
@@ -33,7 +33,7 @@ public class WtdNativeTtsManager : MonoBehaviour
 
     public void GenerateAudioClip(string text, Gender? gender, AudioClipGenerated callback, string languageCode)
     {
-        Debug.LogWarning("The native voice makes no audio clips; the cloud voice makes the clip for: " + text);
+        callback(Speaker.Instance.Generate(text));
     }
 
     public float? GetTtsEndOfClipCutOffTime(string languageCode)

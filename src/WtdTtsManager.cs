@@ -44,6 +44,7 @@ public class WtdTtsManager : MonoBehaviour, IWtdTtsManager
         _Instance = this;
         
         _googleCloudTts = gameObject.AddComponent<WtdGoogleCloudTtsManager>();
+        _nativeTts = gameObject.AddComponent<WtdNativeTtsManager>();
     }
 
     public static string GetDefaultLanguage()
@@ -101,6 +102,7 @@ public class WtdTtsManager : MonoBehaviour, IWtdTtsManager
         
         if (UseNativeTTs(languageCode)) {
             _nativeTts.Speak(text, gender, languageCode);
+            return;
         } 
         _googleCloudTts.Speak(text, gender, languageCode);
     }
@@ -122,6 +124,7 @@ public class WtdTtsManager : MonoBehaviour, IWtdTtsManager
 
         if (UseNativeTTs(languageCode)) {
             _nativeTts.GenerateAudioClip(text, gender, callback, languageCode);
+            return;
         }
         _googleCloudTts.GenerateAudioClip(text, gender, callback, languageCode);
     }

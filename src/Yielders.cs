@@ -1,7 +1,7 @@
 /*
- * Caches coroutine wait objects so that repeated waits reuse one instance per duration instead of
- * allocating a new one each time. The end-of-frame and fixed-update waits are single shared
- * instances.
+ * Caches scaled-time coroutine wait objects so that repeated waits reuse one instance per duration
+ * instead of allocating a new one each time. The end-of-frame and fixed-update waits are single
+ * shared instances.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,11 +9,11 @@ using UnityEngine;
 public static class Yielders
 {
     /// <summary>
-    /// Scaled-time and real-time waits are kept in separate caches; 100 is only the starting
-    /// capacity, and both grow as new durations are requested.
+    /// Scaled-time waits are cached; 100 is only the starting capacity, and the cache grows as new
+    /// durations are requested. A real-time wait keeps its own end time while it runs, so each
+    /// request gets a new one.
     /// </summary>
     private static Dictionary<float, WaitForSeconds> _timeInterval = new Dictionary<float, WaitForSeconds>(100, new FloatComparer());
-    private static Dictionary<float, WaitForSecondsRealtime> _realTime = new Dictionary<float, WaitForSecondsRealtime>(100, new FloatComparer());
 
     private static WaitForEndOfFrame _endOfFrame = new WaitForEndOfFrame();
     private static WaitForFixedUpdate _fixedUpdate = new WaitForFixedUpdate();
@@ -39,9 +39,7 @@ public static class Yielders
 
     public static WaitForSecondsRealtime GetRealtime(float seconds)
     {
-        if (!_realTime.TryGetValue(seconds, out WaitForSecondsRealtime wfsr))
-            _realTime.Add(seconds, wfsr = new WaitForSecondsRealtime(seconds));
-        return wfsr;
+        return new WaitForSecondsRealtime(seconds);
     }
 
     private class FloatComparer : IEqualityComparer<float>

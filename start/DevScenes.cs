@@ -50,6 +50,9 @@ public static partial class Scenes
             case VideoPlaybackTest _:
                 scene.Set(test, "_movieName", DevClip);
                 break;
+            case SinglePlaybackTest _:
+                scene.Get<AudioSource>(test, "_staticAudioSource").clip = SceneBuilder.BlankClip("static", 10f);
+                break;
             case TwitchTokenVerificationTest _:
                 var data = ScriptableObject.CreateInstance<TwitchConnectData>();
                 JsonUtility.FromJsonOverwrite($"{{\"twitchConnectConfig\":{{\"username\":\"{TwitchService.BotLogin}\",\"userToken\":\"expired-token\",\"channelName\":\"\"}}}}", data);

@@ -36,6 +36,15 @@ public class DevScenesTests : StartTest
     }
 
     [Fact]
+    public void SinglePlaybackTestPlaysStaticOverTheDub()
+    {
+        Boot("SinglePlaybackTest");
+        Type("call freeformInput set_text VideoClips/NightTrain_0_01_10-f-2.00-4.5.mp4", "call submitButton OnPointerClick", "wait 3");
+
+        Assert.True(GameObject.Find("staticAudioSource").GetComponent<AudioSource>().isPlaying);
+    }
+
+    [Fact]
     public void LoadAssetBundleTestInstantiatesTheBundlesObject()
     {
         Boot("LoadAssetBundleTest");

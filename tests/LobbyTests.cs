@@ -77,6 +77,9 @@ public class LobbyTests : StartTest
         Type("call AlertUi Confirmed", "wait 3");
         Assert.Contains("MenuOptions/Play/Label: Play", Program.Screen());
         Assert.Null(PhotonNetwork.CurrentRoom);
+
+        Type("call LocalPlayWebMenu StartGame", "wait 1", "call AlertUi Confirmed", "call LocalPlayWebMenu StartGame", "wait 1");
+        Assert.Contains("Could not connect to server", Program.Screen());
     }
 
     [Theory]

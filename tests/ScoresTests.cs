@@ -82,9 +82,12 @@ public class ScoresTests : StartTest
         Assert.Contains("waitingText: Waiting for ana, cy", Program.Screen());
         Assert.Null(PhotonStandIn.Find("ben"));
 
-        Type("join ben", "wait 2");
-        Assert.Equal(2, PhotonStandIn.SentEvents.Count(e => e.Code == KickPlayerFromGame));
+        Type("join ben", "wait 0.5", "press 7", "call LocalPlayWebPauseGame KickPlayer 1", "press 7", "wait 0.7");
+        Assert.NotNull(PhotonStandIn.Find("cy"));
+        Type("wait 0.5");
+        Assert.Equal(3, PhotonStandIn.SentEvents.Count(e => e.Code == KickPlayerFromGame));
         Assert.Null(PhotonStandIn.Find("ben"));
+        Assert.Null(PhotonStandIn.Find("cy"));
 
         Type("drop", "wait 1");
         Assert.Contains("headerText: Disconnected!", Program.Screen());

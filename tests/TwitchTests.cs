@@ -64,6 +64,7 @@ public class TwitchTests : StartTest
         Type("call TwitchIntegrationModal CloseMenu", "wait 1", "press 0", "wait 2", "press 0", "wait 2");
 
         Assert.Contains("\"twitchIntegrationChannel\":\"Streamer\"", SavedSettings());
+        Assert.Contains("\"useTwitchIntegration\":true", SavedSettings());
     }
 
     [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for Crosstales RTVoice: Speaker, the native voice (speaks a text with espeak-ng through an AudioSource on the engine clock).
+// Stand-in for Crosstales RTVoice: Speaker, the native voice (speaks a text with espeak-ng through an AudioSource on the engine clock, or makes a clip of it).
 using System;
 using System.Diagnostics;
 using UnityEngine;
@@ -40,6 +40,13 @@ namespace Crosstales.RTVoice
             _source.clip = Synthesize(text);
             _source.Play();
             return Guid.NewGuid().ToString();
+        }
+
+        public AudioClip Generate(string text)
+        {
+            AudioClip clip = Synthesize(text);
+            clip.name = text;
+            return clip;
         }
 
         // espeak-ng writes a 44-byte WAV header then 16-bit mono PCM; without it the clip is silence of the text's length.
