@@ -1,4 +1,4 @@
-// Stand-in for Crosstales RTVoice: Speaker, the native voice (speaks a text with espeak-ng through an AudioSource on the engine clock, or makes a clip of it).
+// Stand-in for Crosstales RTVoice: Speaker, the native voice (speaks a text with espeak-ng through an AudioSource on the engine clock, tells whether it is speaking and silences it, or makes a clip of it).
 using System;
 using System.Diagnostics;
 using UnityEngine;
@@ -47,6 +47,13 @@ namespace Crosstales.RTVoice
             AudioClip clip = Synthesize(text);
             clip.name = text;
             return clip;
+        }
+
+        public bool isSpeaking => _source != null && _source.isPlaying;
+
+        public void Silence()
+        {
+            _source.Stop();
         }
 
         // espeak-ng writes a 44-byte WAV header then 16-bit mono PCM; without it the clip is silence of the text's length.

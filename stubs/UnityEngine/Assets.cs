@@ -151,6 +151,7 @@ namespace UnityEngine
 
     public partial class Camera : Behaviour
     {
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     public static partial class GL

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Time, Debug, Application, Input, Cursor, Screen, CrashReportHandler and the inspector attributes.
+// Stand-in for the Unity engine: Time, Debug, Application, Input, Cursor, Screen, SleepTimeout, CrashReportHandler and the inspector attributes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -177,12 +177,20 @@ namespace UnityEngine
 
         public static bool fullScreen { get; set; } = true;
 
+        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
             fullScreen = fullscreen;
         }
+    }
+
+    public sealed partial class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
     }
 
     public sealed partial class SerializeField : Attribute
