@@ -93,7 +93,7 @@ public class AchievementUi : Singleton<AchievementUi>
 
         // _movingDown blocks repeats until the current scroll finishes, so holding the button
         // steps one row per finished scroll.
-        if (InputDeviceManager.Input.GetButton(3) && !_movingDown)
+        if (InputDeviceManager.Input.GetButton(InputDeviceManager.MENU_DOWN) && !_movingDown)
         {
             // With 30 achievements this stops the index at 26.
             if (_index >= _achievements.Length - 4) return;
@@ -106,7 +106,7 @@ public class AchievementUi : Singleton<AchievementUi>
             StartCoroutine(LerpToIndex());
             return;
         }
-        else if (InputDeviceManager.Input.GetButton(2) && !_movingUp)
+        else if (InputDeviceManager.Input.GetButton(InputDeviceManager.MENU_UP) && !_movingUp)
         {
             if (_index == 0) return;
 

@@ -525,7 +525,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
         }
 
         _canSubmitRiffForModeration = false;
-        _waitingForPlayerCountdown = 20f;
+        _waitingForPlayerCountdown = WtdConstants.SUBMISSION_MODERATION_COUNTDOWN;
         while (_gameDataHelper.WaitingForModeration() && _waitingForPlayerCountdown > -0.5f)
         {
             _waitingForPlayerCountdown -= Time.deltaTime;
@@ -703,7 +703,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
         {
             _waitingForPlayerCountdown -= Time.deltaTime;
 
-            if (audienceUserIds == null && _waitingForPlayerCountdown <= 15)
+            if (audienceUserIds == null && _waitingForPlayerCountdown <= WtdConstants.MIN_VOTE_TIME_KICK_AUDIENCE)
             {
                 audienceUserIds = _gameDataHelper.GetAudienceUserIds();
             }
@@ -982,7 +982,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
         
         System.Collections.Hashtable headers = new System.Collections.Hashtable();
         headers.Add("Authorization", "Bearer "+accessToken);
-        headers.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");
+        headers.Add("Client-Id", WtdConstants.TWITCH_CLIENT_ID);
         using WWW www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
         yield return www;
 
@@ -996,9 +996,9 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
         {
             TwitchUserData twitchUserData = JsonUtility.FromJson<TwitchUserData>(www.text);
             string twitchUsername = twitchUserData.data[0].display_name;
-            if (twitchUsername.Length > 10)
+            if (twitchUsername.Length > WtdConstants.MAX_PLAYER_NAME_LENGTH)
             {
-                twitchUsername = twitchUsername.Substring(0, 10);
+                twitchUsername = twitchUsername.Substring(0, WtdConstants.MAX_PLAYER_NAME_LENGTH);
             }
 
             player.NickName = twitchUsername;

@@ -133,7 +133,7 @@ public class LocalPlayWebMenu : Singleton<LocalPlayWebMenu>
         _menuBg.SetActive(value: false);
         InitForPlatform();
         ReturnedToMenuFromGame();
-        PhotonNetwork.GameVersion = "v0.1_local_play";
+        PhotonNetwork.GameVersion = WtdConstants.GAME_VERSION;
         PhotonNetwork.LocalPlayer.SetIsLocalPlayServer();
         _uiHolder.SetActive(value: true);
         _videoPlayer.SetLoopPointReachedCallback(VideoComplete);
@@ -376,7 +376,7 @@ public class LocalPlayWebMenu : Singleton<LocalPlayWebMenu>
     public void OpenDiscord()
     {
         AudioManager.Instance.PlayUiSfx(AudioManager.UiSfx.MenuSelect);
-        Application.OpenURL("https://discord.gg/example-invite");
+        Application.OpenURL(WtdConstants.DISCORD_LINK);
     }
 
     private bool OpeningMenuPanel()

@@ -118,7 +118,7 @@ public class LocalPlayWebNextGameUi : MonoBehaviour
         PunCallbackSingleton<LocalPlayWebGameManager>.Instance.SetupGameIntroVideoPlayer();
         _countingDownToPlay = true;
         UpdateUi();
-        float countdownTime = 3f;
+        float countdownTime = WtdConstants.START_GAME_COUNTDOWN_TIME;
         _creditsUi.UpdateCountdownText(Mathf.CeilToInt(countdownTime) + "");
 
         int lastSpoke = int.MaxValue;

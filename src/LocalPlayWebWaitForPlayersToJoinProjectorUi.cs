@@ -12,7 +12,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : MonoBehaviourPunCallb
 {
     private const string ROOM_CODE_LETTERS = "ABCDEFGHJKLMNPQRSTUVWXYZ";
     private const int ROOM_CODE_LENGTH = 4;
-    private const int START_BUTTON = 1;
+    private const int START_BUTTON = InputDeviceManager.MENU_SELECT;
 
     [SerializeField] private GameObject _ui;
     [SerializeField] private TMP_Text _statusText;

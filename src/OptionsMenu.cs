@@ -99,7 +99,7 @@ public class OptionsMenu : MonoBehaviour
 			return;
 		}
 
-		if (InputDeviceManager.Input.GetButtonDown(0) &&
+		if (InputDeviceManager.Input.GetButtonDown(InputDeviceManager.MENU_BACK) &&
 			_menuStack.Count > 0)
 		{
 			CloseSubMenu();

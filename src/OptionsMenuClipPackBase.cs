@@ -202,7 +202,7 @@ public abstract class OptionsMenuClipPackBase : OptionsSubMenu, ISteamworkshopIt
 
 	public void ViewInstructions()
 	{
-		Application.OpenURL("https://studio.example/faq.html#workshop");
+		Application.OpenURL(WtdConstants.STEAMWORKSHOP_INSTUCTIONS_LINK);
 	}
 
 	public void Upload()

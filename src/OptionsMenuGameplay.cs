@@ -33,8 +33,8 @@ public class OptionsMenuGameplay : OptionsSubMenu
     {
         var settings = SaveDataManager.Instance.GetGameSettings();
         SetRoundLengthValues(settings.numberOfRounds);
-        SetInputTimeValues(_dubInputTime, settings.enterDubTime, 30, 120);
-        SetInputTimeValues(_voteTime, settings.voteTime, 15, 60);
+        SetInputTimeValues(_dubInputTime, settings.enterDubTime, WtdConstants.MIN_DUB_INPUT_TIME, WtdConstants.MAX_DUB_INPUT_TIME);
+        SetInputTimeValues(_voteTime, settings.voteTime, WtdConstants.MIN_VOTE_TIME, WtdConstants.MAX_VOTE_TIME);
         var options = new List<(object, string)>();
         options.Add((ProfanityFilterType.None, "NONE"));
         options.Add((ProfanityFilterType.Moderate, "SOME"));
@@ -54,7 +54,7 @@ public class OptionsMenuGameplay : OptionsSubMenu
     {
         var outputValues = new List<(object, string)>();
         var index = 0;
-        for (var i = 3; i <= 10; i++)
+        for (var i = WtdConstants.MIN_ROUNDS; i <= WtdConstants.MAX_ROUNDS; i++)
         {
             outputValues.Add((i, i.ToString()));
             if (currentValue == i)

@@ -33,8 +33,8 @@ public class PunTest : MonoBehaviourPunCallbacks
         Log("Connecting to Photon");
         AppSettings appSettings = new AppSettings
         {
-            AppIdRealtime = "YOUR_PHOTON_APP_ID",
-            AppVersion = "v0.1_local_play",
+            AppIdRealtime = WtdConstants.APP_ID,
+            AppVersion = WtdConstants.GAME_VERSION,
             FixedRegion = "us"
         };
 
@@ -89,7 +89,7 @@ public class PunTest : MonoBehaviourPunCallbacks
         Log($"Joined room {PhotonNetwork.CurrentRoom.Name}");
 
         Hashtable props = new Hashtable();
-        props.Add("min_players", 3);
+        props.Add("min_players", WtdConstants.MIN_PLAYERS);
         props.Add("client_can_manage", SaveDataManager.Instance.GetGameSettings().allowClientManagement);
 
         PhotonNetwork.CurrentRoom.SetCustomProperties(props);

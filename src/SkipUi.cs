@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class SkipUi : MonoBehaviour
 {
-    private const int SKIP_BUTTON = 1;
+    private const int SKIP_BUTTON = InputDeviceManager.MENU_SELECT;
 
     [SerializeField] private GameObject _ui;
     [SerializeField] private TMP_Text _skipText;

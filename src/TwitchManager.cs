@@ -273,7 +273,7 @@ public class TwitchManager : Singleton<TwitchManager>
 
         var headers = new Hashtable();
         headers.Add("Authorization", $"Bearer {token.ToLower()}");
-        headers.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");
+        headers.Add("Client-Id", WtdConstants.TWITCH_CLIENT_ID);
         using var www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
         yield return www;
 
@@ -299,7 +299,7 @@ public class TwitchManager : Singleton<TwitchManager>
     {
         var headers = new Hashtable();
         headers.Add("Authorization", $"Bearer {_initTwitchConnectData.TwitchConnectConfig.UserToken}");
-        headers.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");
+        headers.Add("Client-Id", WtdConstants.TWITCH_CLIENT_ID);
         using var www = new WWW($"https://api.twitch.tv/helix/users/?login={channelName}", null, headers);
         yield return www;
 
@@ -320,7 +320,7 @@ public class TwitchManager : Singleton<TwitchManager>
         follow.downloadHandler = new DownloadHandlerBuffer();
         follow.SetRequestHeader("Content-Type", "application/json");
         follow.SetRequestHeader("Authorization", "Bearer " + _initTwitchConnectData.TwitchConnectConfig.UserToken);
-        follow.SetRequestHeader("Client-Id", "YOUR_TWITCH_CLIENT_ID");
+        follow.SetRequestHeader("Client-Id", WtdConstants.TWITCH_CLIENT_ID);
         
         yield return follow.SendWebRequest();
     }
