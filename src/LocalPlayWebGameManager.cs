@@ -493,11 +493,11 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
                 
                 if (useTwitchClipSelection)
                 {
-                    _twitchVoteUi.UpdateCountdown("" + Mathf.CeilToInt(ceilVal));
+                    _twitchVoteUi.UpdateCountdown("" + ceilVal);
                 }
                 else
                 {
-                    _theaterTransitionAnimator.UpdateCountdown(""+Mathf.CeilToInt(ceilVal));
+                    _theaterTransitionAnimator.UpdateCountdown(""+ceilVal);
                 }
                 _theaterTransitionAnimator.UpdateWaiting(_gameDataHelper.GetWaitingInputForPlayerIds());
 
@@ -536,8 +536,8 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
                 ceilVal = 0;
             }
             
-            _theaterTransitionAnimator.UpdateCountdown(""+Mathf.CeilToInt(ceilVal));
-            _twitchVoteUi.UpdateCountdown(""+Mathf.CeilToInt(ceilVal));
+            _theaterTransitionAnimator.UpdateCountdown(""+ceilVal);
+            _twitchVoteUi.UpdateCountdown(""+ceilVal);
             _theaterTransitionAnimator.ShowWaitingForModeratorText();
         
             yield return null;
@@ -722,11 +722,11 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
             
             if (useTwitchVoteSelection)
             {
-                _twitchVoteUi.UpdateCountdown(""+Mathf.CeilToInt(ceilVal));
+                _twitchVoteUi.UpdateCountdown(""+ceilVal);
             }
             else
             {
-                _theaterTransitionAnimator.UpdateCountdown(""+Mathf.CeilToInt(ceilVal));
+                _theaterTransitionAnimator.UpdateCountdown(""+ceilVal);
             }
             _theaterTransitionAnimator.UpdateWaiting(_gameDataHelper.GetWaitingInputForPlayerIds(), true, !useTwitchVoteSelection);
 

@@ -111,7 +111,7 @@ public class OptionsMenuStreaming : OptionsSubMenu
             _optionsMenu.enabled = false;
             _menuGroup.enabled = false;
             enabled = false;
-            _twitchIntegrationModal.Display(OnTwitchModelClosing, OnTwitchModalClosed);
+            _twitchIntegrationModal.Display(OnModalClosing, OnModalClosed);
         }
         UpdateAvailableOptions();
     }
@@ -124,17 +124,17 @@ public class OptionsMenuStreaming : OptionsSubMenu
             _optionsMenu.enabled = false;
             _menuGroup.enabled = false;
             enabled = false;
-            _moderationModal.Display(OnTwitchModelClosing, OnTwitchModalClosed);
+            _moderationModal.Display(OnModalClosing, OnModalClosed);
         }
         UpdateAvailableOptions();
     }
 
-    private void OnTwitchModelClosing()
+    private void OnModalClosing()
     {
         UpdateAvailableOptions();
     }
 
-    private void OnTwitchModalClosed()
+    private void OnModalClosed()
     {
         enabled = true;
         _optionsMenu.enabled = true;

@@ -12,15 +12,15 @@ public class RoundCards : MonoBehaviour
     {
         DisposeVideoPlayer();
 
-        string num = round.ToString();
+        string roundName = round.ToString();
         
         if (round == SaveDataManager.Instance.GetGameSettings().numberOfRounds)
         {
             round = 10;
-            num = "Final";
+            roundName = "Final";
         }
         
-        string videoPath = $"Round_{num}.mp4";
+        string videoPath = $"Round_{roundName}.mp4";
         _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(VideoPlayerHolder.Instance.gameObject, videoPath,
             "UiVideo", 1658, 933, true, VideoAspectRatio.FitOutside);
         _videoPlayer.Prepare(VideoPlayerPrepared);

@@ -194,7 +194,7 @@ public class SteamWorkshopManager : MonoBehaviour
         
         var wsId = split[1];
 
-        var wsPath = split[2];
+        var wsFileName = split[2];
         
         if (!_workshopItemFolderMap.ContainsKey(wsId))
             return (null, null, null);
@@ -203,7 +203,7 @@ public class SteamWorkshopManager : MonoBehaviour
         if (_workshopItemLookup.ContainsKey(wsId))
             title = _workshopItemLookup[wsId].m_rgchTitle;
 
-        return (_workshopItemFolderMap[wsId], wsPath, title);
+        return (_workshopItemFolderMap[wsId], wsFileName, title);
     }
 
     public string GetVideoClipPackName(string clip)

@@ -5,8 +5,8 @@ public class TwitchChatTest : MonoBehaviour
     private void Start()
     {
         Debug.Log("Calling Init");
-        TwitchChatConnect.Config.TwitchConnectConfig testing1 = new TwitchChatConnect.Config.TwitchConnectConfig("example_user", "oauth:YOUR_TWITCH_OAUTH_TOKEN", "example_channel");
-        TwitchChatConnect.Client.TwitchChatClient.instance.Init(testing1, OnSuccess, OnError);
+        TwitchChatConnect.Config.TwitchConnectConfig config = new TwitchChatConnect.Config.TwitchConnectConfig("example_user", "oauth:YOUR_TWITCH_OAUTH_TOKEN", "example_channel");
+        TwitchChatConnect.Client.TwitchChatClient.instance.Init(config, OnSuccess, OnError);
     }
 
     private void OnSuccess()

@@ -62,8 +62,7 @@ public class WtdTtsManager : MonoBehaviour, IWtdTtsManager
             return false;
         }
 
-        bool useChirp = SaveDataManager.Instance.GetGameSettings().useNativeTts;
-        return useChirp;
+        return SaveDataManager.Instance.GetGameSettings().useNativeTts;
     }
 
     public void Init()

@@ -13,13 +13,13 @@ namespace TwitchChatConnect.Data
             // Example: "!vote @Bob" gives Command "!vote" and Parameters ["bob"]. "!a  b", with
             // two spaces, gives Parameters ["", "b"], and an empty message gives an empty Command
             // and no parameters.
-            string[] command = message.Split(' ');
-            Parameters = new string[command.Length - 1];
-            Command = command[0];
+            string[] words = message.Split(' ');
+            Parameters = new string[words.Length - 1];
+            Command = words[0];
 
-            for (int i = 1; i < command.Length; i++)
+            for (int i = 1; i < words.Length; i++)
             {
-                Parameters[i - 1] = Regex.Replace(command[i].ToLower(), "@", "");
+                Parameters[i - 1] = Regex.Replace(words[i].ToLower(), "@", "");
             }
         }
 
