@@ -22,7 +22,7 @@ public static class Phones
         switch (words[0])
         {
             case "join":
-                var props = new Hashtable { { "player_id", words[1] } };
+                var props = new Hashtable { { PhotonPlayerRoomExtensions.PLAYER_ID_PROP, words[1] } };
                 foreach (string pair in words.Skip(2))
                 {
                     string[] kv = pair.Split('=', 2);

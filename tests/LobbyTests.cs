@@ -2,10 +2,12 @@ using System;
 using System.Linq;
 using Photon.Pun;
 using Xunit;
+using EventType = LocalPlayWebGameManager.LocalPlayEventType;
 
 public class LobbyTests : StartTest
 {
-    private const byte AUDIENCE_NOT_ENABLED = 10, ALREADY_JOINED = 15, SERVER_STARTED = 19, SERVER_CANCELLED = 20;
+    private const byte AUDIENCE_NOT_ENABLED = (byte)EventType.AudienceNotEnabledKickUser, ALREADY_JOINED = (byte)EventType.AlreadyJoinedFromBrowserKickPlayer,
+        SERVER_STARTED = (byte)EventType.ServerTriggeredStartGame, SERVER_CANCELLED = (byte)EventType.ServerCancelledStartGame;
 
     private void OpenLobby(params string[] streamingOptions)
     {

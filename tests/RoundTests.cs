@@ -5,10 +5,11 @@ using System.Linq;
 using Photon.Pun;
 using UnityEngine;
 using Xunit;
+using EventType = LocalPlayWebGameManager.LocalPlayEventType;
 
 public class RoundTests : StartTest
 {
-    private const byte DubSubmitted = 2;
+    private const byte DubSubmitted = (byte)EventType.DubSubmitted;
     private readonly List<(string Line, float Time)> _timeline = new List<(string, float)>();
     private string _screenDuringClip;
 
@@ -35,7 +36,7 @@ public class RoundTests : StartTest
 
     private string Script()
     {
-        return (string)((IDictionary)PhotonStandIn.SentEvents.Last(e => e.Code == 1).Content)["script"];
+        return (string)((IDictionary)PhotonStandIn.SentEvents.Last(e => e.Code == (byte)EventType.EnterDubTime).Content)["script"];
     }
 
     private static bool IsClipPlay(string line)
@@ -56,7 +57,7 @@ public class RoundTests : StartTest
 
         Assert.True(Logged("Playing the intro video") && Logged("Intro skipped") && Logged("Video play Round_1.mp4"));
         Assert.Contains(clip.Contains("-m-") ? "class=\"dub male\"" : "class=\"dub female\"", Script());
-        Assert.Equal(new[] { 2, 3, 4 }, PhotonStandIn.SentEvents.Last(e => e.Code == 1).TargetActors);
+        Assert.Equal(new[] { 2, 3, 4 }, PhotonStandIn.SentEvents.Last(e => e.Code == (byte)EventType.EnterDubTime).TargetActors);
 
         Type("dub ana hello there", "dub ana second try");
         PhotonStandIn.RaiseFromPlayer(PhotonStandIn.Find("ben"), DubSubmitted, "{\"id\":\"x\",\"dub\":\"spoof\",\"playerID\":\"cy\"}");
@@ -81,7 +82,7 @@ public class RoundTests : StartTest
         Assert.InRange(at[1] - at[0], 0.3f, 1.5f);
         Assert.True(at[3] - at[2] > at[1] - at[0] + 1f);
         Assert.Equal(4, PlayedClips().Count());
-        Assert.Contains(PhotonStandIn.SentEvents, e => e.Code == 4);
+        Assert.Contains(PhotonStandIn.SentEvents, e => e.Code == (byte)EventType.VoteTime);
         Assert.Contains("Vote for your favorite dub!", Program.Screen());
     }
 
@@ -93,7 +94,7 @@ public class RoundTests : StartTest
 
         Assert.True(Logged("[audio] noDubEnteredClip"));
         Assert.Matches("countdownText: 5\\d", Program.Screen());
-        Assert.DoesNotContain(PhotonStandIn.SentEvents, e => e.Code == 3);
+        Assert.DoesNotContain(PhotonStandIn.SentEvents, e => e.Code == (byte)EventType.PlayingBackDubs);
 
         Type("dub cy late", "wait 65");
         Assert.True(Logged("[tts] late"));
@@ -127,7 +128,7 @@ public class RoundTests : StartTest
         Type("dub ana hello there my friend", "dub cy Hello there, my friend!", "dub ben other", "wait 20");
 
         Assert.Equal(2, Log.Count(l => l.StartsWith("[tts] ")));
-        var voting = (IDictionary)PhotonStandIn.SentEvents.Single(e => e.Code == 4).Content;
+        var voting = (IDictionary)PhotonStandIn.SentEvents.Single(e => e.Code == (byte)EventType.VoteTime).Content;
         Assert.All(new[] { "ana", "cy" }, p => Assert.Single((string[])((IDictionary)voting[p])["dubIds"]));
         Assert.Single((string[])((IDictionary)voting["ben"])["dubIds"]);
     }
@@ -161,7 +162,7 @@ public class RoundTests : StartTest
         for (int round = 2; round <= 4; round++)
         {
             Type("dub ana line " + round);
-            while (PhotonStandIn.SentEvents.Count(e => e.Code == 1) < round)
+            while (PhotonStandIn.SentEvents.Count(e => e.Code == (byte)EventType.EnterDubTime) < round)
             {
                 Type("wait 1");
             }

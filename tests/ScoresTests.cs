@@ -2,10 +2,12 @@ using System.Collections;
 using System.Linq;
 using Photon.Pun;
 using Xunit;
+using EventType = LocalPlayWebGameManager.LocalPlayEventType;
 
 public class ScoresTests : StartTest
 {
-    private const byte VoteTime = 4, VoteSubmitted = 5, DisconnectGameOver = 7, KickPlayerFromGame = 100;
+    private const byte VoteTime = (byte)EventType.VoteTime, VoteSubmitted = (byte)EventType.VoteSubmitted,
+        DisconnectGameOver = (byte)EventType.DisconnectGameOver, KickPlayerFromGame = (byte)EventType.KickPlayerFromGame;
 
     private void StartThreeRounds(params string[] options)
     {
